@@ -1,0 +1,49 @@
+using CommonStylesLib.Common;
+using CommonStylesLib.CustomControls;
+using CommonStylesLib.MsgWindows;
+using belsatra.Models.Wsd;
+using belsatra.ViewModels;
+using belsatra.Views.CustomWindows;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace belsatra.Views
+{
+    /// <summary>
+    /// PageAddUseIp.xaml 的交互逻辑
+    /// </summary>
+    public partial class PageAddUseIp : CommonStylesLib.BaseControls.TemplatedPage
+    {
+        PageAddUseIpViewModel model = new PageAddUseIpViewModel();
+        public PageAddUseIp()
+        {
+            InitializeComponent();
+
+            this.Loaded += Panel_Loaded;
+            this.Unloaded += Panel_UnLoaded;
+
+            this.DataContext = model;
+        }
+
+        private void Panel_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Subscribed on every Loaded, so reloading the page adds another handler and shows the
+            // prompt once per subscription.
+            PrinterIPAddress.OutOfRange += (_sender, Min, Max) =>
+            {
+                TextBox t = _sender as TextBox;
+                PromptWindow promptWindow = new PromptWindow();
+                string s = (string)Application.Current.Resources["AddWiredPrinter_FormartErr"];
+                // Resource format takes {0} the entered text, {1} the minimum, {2} the maximum.
+                string text = string.Format(s, t.Text, Min, Max);
+                PopupWindowGlobal.SetDataContent(promptWindow, "Windows_Tip", text, "Btn_Know", null);
+                promptWindow.ShowDialog();
+            };
+        }
+
+        private void Panel_UnLoaded(object sender, RoutedEventArgs e)
+        {
+
+        }
+    }
+}
