@@ -1,0 +1,6 @@
+namespace belsatra.Models.Interfaces
+{
+    public interface IPrinterDriver
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System.Runtime.InteropServices;
+
+namespace belsatra.Models.Core
+{
+    public static class SystemInfoCore
+    {
+        [DllImport("SystemInfoCore", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        public static extern bool checkNetIsConnected();
+
+        [DllImport("SystemInfoCore", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        public static extern ulong GetTickCount64();
+    }
+}

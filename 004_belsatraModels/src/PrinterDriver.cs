@@ -1,0 +1,8 @@
+using belsatra.Models.Interfaces;
+
+namespace belsatra.Models
+{
+    public class PrinterDriver : IPrinterDriver
+    {
+    }
+}
