@@ -11,7 +11,6 @@ using belsatra.ViewModels.Common;
 using belsatra.Models.Interfaces;
 using belsatra.Views;
 using belsatra.Models.Core;
-using belsatra.Service;
 using System.Linq;
 using belsatra.Models;
 using belsatra.Views.CustomWindows;

@@ -2,7 +2,6 @@ using System;
 using System.Management;
 using System.Windows;
 using System.Windows.Controls;
-using belsatra.Common;
 using belsatra.ViewModels;
 using belsatra.ViewModels.Common;
 using belsatra.Types;
@@ -48,7 +47,7 @@ namespace belsatra.Views
         {
             // Confirming close ends the install on a background task so the UI thread is not
             // blocked while it shuts down.
-            var closeCommand = new CommonStylesLib.Common.DelegateCommand
+            var closeCommand = new DelegateCommand
             {
                 ExecuteAction = new Action<object>(o =>
                 {

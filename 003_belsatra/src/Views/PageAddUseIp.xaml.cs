@@ -1,7 +1,6 @@
 using CommonStylesLib.Common;
 using CommonStylesLib.CustomControls;
 using CommonStylesLib.MsgWindows;
-using belsatra.Models.Wsd;
 using belsatra.ViewModels;
 using belsatra.Views.CustomWindows;
 using System.Windows;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Management;
 using System.Windows;
 using System.Windows.Controls;
-using belsatra.Common;
 using belsatra.ViewModels;
 using belsatra.ViewModels.Common;
 using belsatra.Types;
@@ -47,7 +46,7 @@ namespace belsatra.Views
         void PageAddPrinterProcess_Loaded(object sender, RoutedEventArgs e)
         {
             
-            var closeCommand = new CommonStylesLib.Common.DelegateCommand
+            var closeCommand = new DelegateCommand
             {
                 ExecuteAction = new Action<object>(o =>
                 {

@@ -3,7 +3,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using belsatra.Common;
 using belsatra.Types;
 using belsatra.ViewModels;
 using belsatra.ViewModels.Common;

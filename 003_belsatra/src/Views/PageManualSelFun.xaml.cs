@@ -4,10 +4,8 @@ namespace belsatra.Views
     /// PageManualSelFun.xaml 的交互逻辑
     /// </summary>
     using CommonStylesLib.BaseControls;
-    using CommonStylesLib.Common;
-    using belsatra.Models.Global;
+    using belsatra.ViewModels.Common;
     using belsatra.ViewModels;
-    using UiLog;
 
     public partial class PageManualSelFun : TemplatedPage
     {

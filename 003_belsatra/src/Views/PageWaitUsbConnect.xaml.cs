@@ -1,5 +1,5 @@
 using CommonStylesLib.BaseControls;
-using CommonStylesLib.Common;
+using belsatra.ViewModels.Common;
 using CommonStylesLib.CustomControls;
 using CsharpLog;
 using belsatra.Models.Interfaces.Types;

@@ -5,11 +5,8 @@ namespace belsatra.Views
     /// </summary>
     using CommonStylesLib.BaseControls;
     using CommonStylesLib.CustomControls;
-    using belsatra.Models.DataModels;
-    using belsatra.Models.Helper;
     using belsatra.ViewModels;
     using System.Windows;
-    using UiLog;
 
     public partial class PageWaitUsbDisConnect : TemplatedPage
     {

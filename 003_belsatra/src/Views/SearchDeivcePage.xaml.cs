@@ -7,19 +7,14 @@ namespace belsatra.Views
     using CommonStylesLib.BaseControls;
     using CommonStylesLib.Common;
     using belsatra.Models;
-    using belsatra.Models.DataModels;
-    using belsatra.Models.Helper;
     using belsatra.ViewModels;
     using belsatra.ViewModels.Common;
-    using belsatra.Views.UserControls;
     using System;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
     using System.Windows.Input;
 
-    using UiLog;
-    using belsatra.Controls;
     using System.Threading.Tasks;
     using belsatra.Views.Common;
 
@@ -35,6 +30,7 @@ namespace belsatra.Views
         {
             InitializeComponent();
             PageTable = this;
+            DeviceListDataTemplateSelector._pageListPrinter = this;
             pageListPrinterModel = new PageListPrinterModel();
             DataContext = pageListPrinterModel;
             this.AddTaskCloseConfirm(new DelegateCommand()

@@ -5,14 +5,10 @@ namespace belsatra.Views
     /// </summary>
     using CommonStylesLib.BaseControls;
     using CommonStylesLib.Common;
-    using CommonStylesLib.Helpers;
     using CommonStylesLib.MsgWindows;
     using belsatra.Models;
-    using belsatra.Models.DataModels;
-    using belsatra.Models.Helper;
     using belsatra.ViewModels;
     using System.Windows.Controls.Primitives;
-    using UiLog;
     using System.Collections.Generic;
     using System.Windows;
     using System.Windows.Controls;

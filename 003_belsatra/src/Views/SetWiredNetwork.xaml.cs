@@ -5,16 +5,12 @@ namespace belsatra.Views
     /// </summary>
     using CommonStylesLib.BaseControls;
     using CommonStylesLib.Common;
-    using CommonStylesLib.Controls;
     using CommonStylesLib.MsgWindows;
     using belsatra.Models;
-    using belsatra.Models.Helper;
     using belsatra.ViewModels;
-    using belsatra.Views.UserControls;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
-    using UiLog;
 
     public partial class SetWiredNetwork : TemplatedPage
     {
