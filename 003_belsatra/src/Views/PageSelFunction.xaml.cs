@@ -1,4 +1,5 @@
 using belsatra.Types;
+using belsatra.ViewModels;
 using CommonStylesLib.BaseControls;
 
 namespace belsatra.Views
@@ -8,11 +9,12 @@ namespace belsatra.Views
     /// </summary>
     public partial class PageSelFunction : TemplatedPage
     {
-        private InstallType installType = InstallType.WSD;
+        private PageSelFunctionModel model = new PageSelFunctionModel();
 
         public PageSelFunction()
         {
             InitializeComponent();
+            DataContext = model;
         }
 
         /// <summary>
@@ -20,7 +22,7 @@ namespace belsatra.Views
         /// </summary>
         public void SetInstallType(InstallType type)
         {
-            installType = type;
+            model.SetInstallType(type);
         }
     }
 }
