@@ -10,47 +10,45 @@ namespace belsatra.Models
     public class Printer : IPrinter
     {
         /// <summary>
+        /// Runs a native call; an exception is logged and gives failed.
+        /// </summary>
+        private static T Call<T>(Func<T> call, T failed)
+        {
+            try
+            {
+                return call();
+            }
+            catch (Exception e)
+            {
+                CsharpLog.HLog.Error(e.StackTrace);
+                return failed;
+            }
+        }
+
+        /// <summary>
         /// Each entry is copied into a fresh PRINTER_INFOR before it reaches the callback, and the
         /// native enumerator is always told to continue.
         /// </summary>
         public bool EnumPrinter(string driverName, PrinterInforCallback _callInfor)
         {
-            bool lastRet = false;
-            try
+            return Call(() => PrinterCore.EnumPrinter(driverName, (infor, parameter) =>
             {
-                lastRet = PrinterCore.EnumPrinter(driverName, (infor, parameter) =>
-                {
-                    PRINTER_INFOR _infor = new PRINTER_INFOR();
-                    Marshal.PtrToStructure(infor, _infor);
-                    _callInfor(_infor);
-                    return true;
-                }, IntPtr.Zero);
-            }
-            catch (Exception e)
-            {
-                CsharpLog.HLog.Error(e.StackTrace);
-            }
-            return lastRet;
+                PRINTER_INFOR _infor = new PRINTER_INFOR();
+                Marshal.PtrToStructure(infor, _infor);
+                _callInfor(_infor);
+                return true;
+            }, IntPtr.Zero), false);
         }
 
         public bool EnumIppPrinter(IppPrinterInforCallback _callInfor)
         {
-            bool lastRet = false;
-            try
+            return Call(() => PrinterCore.EnumIppPrinter((infor, parameter) =>
             {
-                lastRet = PrinterCore.EnumIppPrinter((infor, parameter) =>
-                {
-                    IPP_PRINTER_INFOR _infor = new IPP_PRINTER_INFOR();
-                    Marshal.PtrToStructure(infor, _infor);
-                    _callInfor(_infor);
-                    return true;
-                }, IntPtr.Zero);
-            }
-            catch (Exception e)
-            {
-                CsharpLog.HLog.Error(e.StackTrace);
-            }
-            return lastRet;
+                IPP_PRINTER_INFOR _infor = new IPP_PRINTER_INFOR();
+                Marshal.PtrToStructure(infor, _infor);
+                _callInfor(_infor);
+                return true;
+            }, IntPtr.Zero), false);
         }
 
         /// <summary>
@@ -110,75 +108,30 @@ namespace belsatra.Models
 
         public bool ClearAllNoPrintJobs(string printerName)
         {
-            bool ret = false;
-            try
-            {
-                ret = PrinterCore.ClearAllNoPrintJobs(printerName);
-            }
-            catch (Exception e)
-            {
-                CsharpLog.HLog.Error(e.StackTrace);
-            }
-            return ret;
+            return Call(() => PrinterCore.ClearAllNoPrintJobs(printerName), false);
         }
 
         public bool RemovePrinter(string printerName)
         {
-            bool ret = false;
-            try
-            {
-                ret = PrinterCore.RemovePrinter(printerName);
-            }
-            catch (Exception e)
-            {
-                CsharpLog.HLog.Error(e.StackTrace);
-            }
-            return ret;
+            return Call(() => PrinterCore.RemovePrinter(printerName), false);
         }
 
         public bool RemoveWsdPrinter(string printerName)
         {
-            bool ret = false;
-            try
-            {
-                ret = PrinterCore.RemoveWsdPrinter(printerName);
-            }
-            catch (Exception e)
-            {
-                CsharpLog.HLog.Error(e.StackTrace);
-            }
-            return ret;
+            return Call(() => PrinterCore.RemoveWsdPrinter(printerName), false);
         }
 
         /// <summary>
-        /// Returns 0 when the printer was added. A native call that throws gives 1, a failure.
+        /// Returns 0 when the printer was added; a native call that throws gives 1, a failure.
         /// </summary>
         public uint AddWsdPrinter(string globalIdentity)
         {
-            uint ret = 1;
-            try
-            {
-                ret = PrinterCore.AddWsdPrinter(globalIdentity);
-            }
-            catch (Exception e)
-            {
-                CsharpLog.HLog.Error(e.StackTrace);
-            }
-            return ret;
+            return Call(() => PrinterCore.AddWsdPrinter(globalIdentity), 1u);
         }
 
         public uint AddWsdDirectPrinter(string ip)
         {
-            uint ret = 1;
-            try
-            {
-                ret = PrinterCore.AddWsdDirectPrinter(ip);
-            }
-            catch (Exception e)
-            {
-                CsharpLog.HLog.Error(e.StackTrace);
-            }
-            return ret;
+            return Call(() => PrinterCore.AddWsdDirectPrinter(ip), 1u);
         }
 
         /// <summary>

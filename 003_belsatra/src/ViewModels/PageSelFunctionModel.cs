@@ -1,8 +1,6 @@
-using CommonStylesLib.MsgWindows;
 using belsatra.Types;
 using belsatra.ViewModels.Common;
 using belsatra.Views;
-using belsatra.Views.CustomWindows;
 
 namespace belsatra.ViewModels
 {
@@ -69,25 +67,6 @@ namespace belsatra.ViewModels
             InstallType = type;
             RaisePropertyChanged("IsUsb");
             RaisePropertyChanged("IsWsd");
-        }
-
-        public override void Back(object parameter)
-        {
-            MainBridge.AllowBack = true;
-            if (MainBridge.Seccondframe.CanGoBack)
-            {
-                MainBridge.Seccondframe.GoBack();
-            }
-        }
-
-        public override void Exit(object parameter)
-        {
-            var dialogWindow = new PromptWindow();
-            PopupWindowGlobal.SetDataContent(dialogWindow, "D_MsgExitTitle", "D_MsgExitCommonContent", "Button_Ok", "Button_CancelTips");
-            if (dialogWindow.ShowDialog() == true)
-            {
-                MainBridge.Seccondframe.Content = null;
-            }
         }
     }
 }

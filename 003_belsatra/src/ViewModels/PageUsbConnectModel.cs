@@ -1,7 +1,5 @@
-using CommonStylesLib.MsgWindows;
 using belsatra.ViewModels.Common;
 using belsatra.Views;
-using belsatra.Views.CustomWindows;
 
 namespace belsatra.ViewModels
 {
@@ -22,25 +20,6 @@ namespace belsatra.ViewModels
                 page.SetInstallType(InstallType);
                 MainBridge.Seccondframe.Content = page;
             };
-        }
-
-        public override void Back(object parameter)
-        {
-            MainBridge.AllowBack = true;
-            if (MainBridge.Seccondframe.CanGoBack)
-            {
-                MainBridge.Seccondframe.GoBack();
-            }
-        }
-
-        public override void Exit(object parameter)
-        {
-            var dialogWindow = new PromptWindow();
-            PopupWindowGlobal.SetDataContent(dialogWindow, "D_MsgExitTitle", "D_MsgExitCommonContent", "Button_Ok", "Button_CancelTips");
-            if (dialogWindow.ShowDialog() == true)
-            {
-                MainBridge.Seccondframe.Content = null;
-            }
         }
     }
 }

@@ -143,24 +143,5 @@ namespace belsatra.ViewModels
                 prompt.ShowDialog();
             }));
         }
-
-        public override void Back(object parameter)
-        {
-            MainBridge.AllowBack = true;
-            if (MainBridge.Seccondframe.CanGoBack)
-            {
-                MainBridge.Seccondframe.GoBack();
-            }
-        }
-
-        public override void Exit(object parameter)
-        {
-            var dialogWindow = new PromptWindow();
-            PopupWindowGlobal.SetDataContent(dialogWindow, "D_MsgExitTitle", "D_MsgExitCommonContent", "Button_Ok", "Button_CancelTips");
-            if (dialogWindow.ShowDialog() == true)
-            {
-                MainBridge.Seccondframe.Content = null;
-            }
-        }
     }
 }

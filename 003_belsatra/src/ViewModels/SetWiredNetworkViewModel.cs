@@ -245,25 +245,5 @@ namespace belsatra.ViewModels
                 }));
             });
         }
-
-        public override void Back(object parameter)
-        {
-            MainBridge.AllowBack = true;
-
-            if (MainBridge.Seccondframe.CanGoBack)
-            {
-                MainBridge.Seccondframe.GoBack();
-            }
-        }
-
-        public override void Exit(object parameter)
-        {
-            var prompt = new PromptWindow();
-            PopupWindowGlobal.SetDataContent(prompt, "D_MsgExitTitle", "D_MsgExitCommonContent", "Button_Ok", "Button_CancelTips");
-            if (prompt.ShowDialog() == true)
-            {
-                MainBridge.Seccondframe.Content = null;
-            }
-        }
     }
 }

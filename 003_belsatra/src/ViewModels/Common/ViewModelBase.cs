@@ -1,5 +1,7 @@
 using belsatra.Models.Interfaces.Types;
 using belsatra.Types;
+using belsatra.Views.CustomWindows;
+using CommonStylesLib.MsgWindows;
 
 namespace belsatra.ViewModels.Common
 {
@@ -40,12 +42,29 @@ namespace belsatra.ViewModels.Common
 
         public DelegateCommand ExitCommand { get; set; }
 
+        /// <summary>
+        /// Goes back to the page before, in the second frame.
+        /// </summary>
         public virtual void Back(object parameter)
         {
+            MainBridge.AllowBack = true;
+            if (MainBridge.Seccondframe.CanGoBack)
+            {
+                MainBridge.Seccondframe.GoBack();
+            }
         }
 
+        /// <summary>
+        /// Ends the wizard once the user confirms.
+        /// </summary>
         public virtual void Exit(object parameter)
         {
+            var dialogWindow = new PromptWindow();
+            PopupWindowGlobal.SetDataContent(dialogWindow, "D_MsgExitTitle", "D_MsgExitCommonContent", "Button_Ok", "Button_CancelTips");
+            if (dialogWindow.ShowDialog() == true)
+            {
+                MainBridge.Seccondframe.Content = null;
+            }
         }
     }
 }
