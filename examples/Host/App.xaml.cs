@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -8,6 +9,7 @@ using belsatra;
 using belsatra.Models;
 using belsatra.Models.Core;
 using belsatra.Types;
+using belsatra.ViewModels;
 using BigDataLibrary;
 using Newtonsoft.Json;
 
@@ -63,6 +65,19 @@ namespace Host
                     Marshal.FreeHGlobal(buf);
                 }
             });
+
+            // Head alignment is the host's own step: the finish page offers it for a printer whose
+            // serial the host has not yet taken over, and hands the printer over to it.
+            var aligned = new HashSet<string>();
+            string offered = null;
+            MainBridge.isPrintHeadAdjust = sn => aligned.Contains(offered = sn);
+            PageFinishModel.RefreshThePrinter = reason =>
+            {
+                if ("PrintHeadAdjust".Equals(reason))
+                {
+                    aligned.Add(offered);
+                }
+            };
 
             var bigData = BigDataProvider.BigDataInstance;
             await bigData.Configure(settings["AnalyticsUrl"], settings["AnalyticsAppKey"], settings["AppVersion"]);

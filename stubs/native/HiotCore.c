@@ -55,12 +55,25 @@ EXPORT void *OpenHLM(const u16 *printerName, const u16 **driverNames, int driver
     return open_slot(w_find("queue", 0, name) < 0 ? -1 : w_find("hiot", H_NAME, name));
 }
 
+/* A printer's address as the plug-in passes it: a bare IP, or the WSD address the network search
+   reports ("http://IP:PORT/PATH"), whose host part is the IP. */
+static void host_of(char *s)
+{
+    char *p = strstr(s, "://");
+    if (p)
+    {
+        memmove(s, p + 3, strlen(p + 3) + 1);
+        s[strcspn(s, ":/")] = 0;
+    }
+}
+
 EXPORT void *OpenHLMForIpp(const u16 *printerName, const u16 *deviceName, const u16 *ip)
 {
     char s[FL];
     (void)printerName;
     (void)deviceName;
     to8(s, ip);
+    host_of(s);
     return open_slot(*s ? w_find("hiot", H_IP, s) : -1);
 }
 
