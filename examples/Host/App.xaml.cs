@@ -67,10 +67,11 @@ namespace Host
             });
 
             // Head alignment is the host's own step: the finish page offers it for a printer whose
-            // serial the host has not yet taken over, and hands the printer over to it.
+            // serial the host has not yet taken over, and hands the printer over to it. An empty
+            // serial names no printer, so it is never counted as aligned.
             var aligned = new HashSet<string>();
             string offered = null;
-            MainBridge.isPrintHeadAdjust = sn => aligned.Contains(offered = sn);
+            MainBridge.isPrintHeadAdjust = sn => !string.IsNullOrEmpty(offered = sn) && aligned.Contains(sn);
             PageFinishModel.RefreshThePrinter = reason =>
             {
                 if ("PrintHeadAdjust".Equals(reason))

@@ -408,9 +408,9 @@ namespace belsatra.ViewModels
                 FinishImage = new System.Uri("pack://Application:,,,/belsatra.Resource;component/Images/add_error.png");
             }
 
-            // This runs after the branches above for every result except USER_OK. Its secondary
-            // button replaces any secondary button set above for the same results.
-            if (Result.Exit != Models.Interfaces.RDExit.USER_OK)
+            // This runs after the branches above for failures only: neither USER_OK nor
+            // USER_OK_REBOOT, whose buttons were set above.
+            if (Result.Exit != Models.Interfaces.RDExit.USER_OK && Result.Exit != Models.Interfaces.RDExit.USER_OK_REBOOT)
             {
                 page.ThirdTextE = page.FindResource("Button_Close").ToString();
                 page.ThirdButtonCommandE = new DelegateCommand

@@ -148,6 +148,7 @@ namespace belsatra.Views
         /// <param name="o"></param>
         private void de(object o)
         {
+            if (!model.NextStep_BtnIsEnabled) return;
             model.NextCommand.Execute(null);
         }
     }

@@ -7,7 +7,7 @@ namespace belsatra.Models.Core
         [DllImport("SystemInfoCore", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         public static extern bool checkNetIsConnected();
 
-        [DllImport("SystemInfoCore", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [DllImport("kernel32")]
         public static extern ulong GetTickCount64();
     }
 }
