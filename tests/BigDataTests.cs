@@ -39,7 +39,8 @@ namespace belsatra.Tests
         [Fact]
         public async Task ConfiguredCallsReachTheSdkWithTheirValues()
         {
-            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            // Started from another folder: the SDK that is configured is the one the program uses.
+            Directory.SetCurrentDirectory(Path.GetTempPath());
             IBigData data = BigDataProvider.BigDataInstance;
             Assert.Same(data, BigDataProvider.BigDataInstance);
 
@@ -54,6 +55,7 @@ namespace belsatra.Tests
 
             await data.RecordEvent("plain");
             await data.RecordEvent("with arguments", new Dictionary<string, string> { { "model", "302C_1011" } }, 3);
+            await data.RecordEvent("once", new Dictionary<string, string> { { "model", "302C_1011" } });
             data.BeginEvent("timed");
             await data.EndEvent("timed", new Dictionary<string, string> { { "result", "ok" } });
             await data.RecodView("SearchDeivcePage");
@@ -65,6 +67,7 @@ namespace belsatra.Tests
             var withArguments = Sdk.Events.Single(e => e.Name == "with arguments");
             Assert.Equal(3, withArguments.Count);
             Assert.Equal("302C_1011", withArguments.Values["model"]);
+            Assert.Equal(1, Sdk.Events.Single(e => e.Name == "once").Count);
             Assert.Equal("ok", Sdk.Events.Single(e => e.Name == "timed").Values["result"]);
             Assert.Contains("SearchDeivcePage", Sdk.Views);
             var crash = Sdk.Crashes.Single();

@@ -17,7 +17,7 @@ namespace BigDataLibrary
 		void UserDetails(string key, string value);
 		Task StartSession();
 		Task EndSession();
-		Task RecordEvent(string eventName, Dictionary<string, string> arguments = null, int executeTimes = 0);
+		Task RecordEvent(string eventName, Dictionary<string, string> arguments = null, int executeTimes = 1);
 		void BeginEvent(string eventName);
 		Task EndEvent(string eventName, Dictionary<string, string> arguments = null);
 		Task RecodView(string viewName);

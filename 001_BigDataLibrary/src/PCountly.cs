@@ -14,14 +14,14 @@ namespace BigDataLibrary
 		object Instance;
 		Type countlyTyp;
 		/// <summary>
-		/// Loads Countly.dll from the current working directory, not the executable's folder. Any
-		/// failure is swallowed, leaving Instance null so every later call returns early.
+		/// Loads the same Countly.dll that the direct calls below are bound to, from where the program
+		/// found it. Any failure is swallowed, leaving Instance null so every later call returns early.
 		/// </summary>
 		public async Task Configure(string url, string token, string appver)
 		{
 			try
 			{
-				dllpath = Path.Combine(Directory.GetCurrentDirectory(), "Countly.dll");
+				dllpath = typeof(CountlySDK.Countly).Assembly.Location;
 				assembly = Assembly.LoadFrom(dllpath);
 				Type configTyp = assembly.GetType("CountlySDK.Entities.CountlyConfig");
 				object config = Activator.CreateInstance(configTyp);
@@ -60,8 +60,11 @@ namespace BigDataLibrary
 				{Enum.Parse(consentfeaturesTyp,"Views"), agree }
 			};
 			object censentTyp = Enum.Parse(consentfeaturesTyp, "Views");
+			// SetConsent takes a dictionary keyed by ConsentFeatures itself.
+			var features = (System.Collections.IDictionary)Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(consentfeaturesTyp, typeof(bool)));
+			foreach (var item in feature) features.Add(item.Key, item.Value);
 			var method = countlyTyp.GetMethod("SetConsent");
-			await (Task)method.Invoke(Instance, new object[] { feature });
+			await (Task)method.Invoke(Instance, new object[] { features });
 		}
 		public void SetTraceEnable(bool enable)
 		{
@@ -107,7 +110,7 @@ namespace BigDataLibrary
 			// reference to Countly as well as the runtime load.
 			await CountlySDK.Countly.Instance.SessionEnd();
 		}
-		public async Task RecordEvent(string eventName, Dictionary<string, string> arguments = null, int executeTimes = 0)
+		public async Task RecordEvent(string eventName, Dictionary<string, string> arguments = null, int executeTimes = 1)
 		{
 			if (Instance == null) return;
 

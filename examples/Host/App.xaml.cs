@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
-using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows;
@@ -24,8 +23,6 @@ namespace Host
         protected override async void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            // PCountly loads Countly.dll from the current directory.
-            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             var settings = ConfigurationManager.AppSettings;
             BelsaTraGlobal.LoadAppSettings();
             BelsaTraGlobal.Init(settings["Language"]);

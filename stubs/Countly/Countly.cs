@@ -51,11 +51,11 @@ namespace CountlySDK
             return Task.CompletedTask;
         }
 
-        public Task SetConsent(Dictionary<object, bool> features)
+        public Task SetConsent(Dictionary<ConsentFeatures, bool> features)
         {
             foreach (var feature in features)
             {
-                Consent[(ConsentFeatures)feature.Key] = feature.Value;
+                Consent[feature.Key] = feature.Value;
             }
             if (!Allowed(ConsentFeatures.Sessions))
             {
