@@ -163,8 +163,8 @@ namespace belsatra
             if (configuration != null)
             {
                 // The indexer returns null when the key is absent, so a config without
-                // DeviceConfigPath throws here instead of reaching the empty check below.
-                var cp = ModleSettings.AppSettings.Settings["DeviceConfigPath"].Value;
+                // DeviceConfigPath gives a null path and reaches the empty check below.
+                var cp = ModleSettings.AppSettings.Settings["DeviceConfigPath"]?.Value;
                 if (!string.IsNullOrEmpty(cp))
                 {
                     // The path from the config is taken relative to the module folder.
@@ -184,9 +184,8 @@ namespace belsatra
                             };
 
                             var dbOfj = Newtonsoft.Json.JsonConvert.DeserializeAnonymousType(configText, def);
-                            // A JSON without Suports sets InstallDatas to null, unlike NotSuport
-                            // which keeps its empty default.
-                            InstallDatas = dbOfj.Suports;
+                            // A JSON without Suports leaves InstallDatas empty rather than null.
+                            InstallDatas = dbOfj.Suports ?? new Dictionary<string, InstallInformation>();
                             if (dbOfj.NotSuport != null)
                             {
                                 NotSuport2DownApps = dbOfj.NotSuport;
@@ -278,12 +277,12 @@ namespace belsatra
             }
             if (match.Success)
             {
-                // Packs the parts as major<<32, minor<<24, build<<16, revision; for example
-                // "1.2.3_4" gives 0x0102030004. Parts do not overlap only while minor is below 256
-                // and build and revision below 65536 and 256 respectively; larger values bleed
-                // into higher fields, and a part too long for ulong makes Parse throw.
-                result |= ulong.Parse(match.Groups[1].Value.Trim()) << 32;
-                result |= ulong.Parse(match.Groups[2].Value.Trim()) << 24;
+                // Packs the parts as major<<48, minor<<32, build<<16, revision; for example
+                // "1.2.3_4" gives 0x0001000200030004. Parts do not overlap while each is below
+                // 65536; larger values bleed into higher fields, and a part too long for ulong
+                // makes Parse throw.
+                result |= ulong.Parse(match.Groups[1].Value.Trim()) << 48;
+                result |= ulong.Parse(match.Groups[2].Value.Trim()) << 32;
                 result |= ulong.Parse(match.Groups[3].Value.Trim()) << 16;
                 result |= ulong.Parse(match.Groups[4].Value.Trim());
             }

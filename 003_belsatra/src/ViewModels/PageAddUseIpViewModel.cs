@@ -141,6 +141,7 @@ namespace belsatra.ViewModels
                 if(device == null)
                 {
                     HLog.Info("device is null.");
+                    isShowError = 1;
                 }
                 else
                 {
@@ -185,6 +186,12 @@ namespace belsatra.ViewModels
             // The overlay is hidden before any modal dialog opens, so it never stays up behind
             // one.
             ShowLoading(false);
+            // A worker that threw set no code of its own, so it is reported as no printer found.
+            if (e.Error != null)
+            {
+                HLog.Error(e.Error.StackTrace);
+                isShowError = 1;
+            }
             switch (isShowError)
             {
                 case 1:
@@ -223,7 +230,7 @@ namespace belsatra.ViewModels
             bool bret = false;
             try
             {
-                Ping pingSender = new Ping();
+                using Ping pingSender = new Ping();
                 PingOptions options = new PingOptions();
                 // Use the default Ttl value which is 128,
                 // but change the fragmentation behavior.

@@ -158,15 +158,15 @@ namespace belsatra.ViewModels
         }
 
         /// <summary>
-        /// Sets userAbort, then waits up to 5 s for the diag thread before aborting it. Only a
-        /// thread whose state is exactly Running is joined.
+        /// Sets userAbort, then waits up to 5 s for the diag thread before aborting it. A thread
+        /// that is waiting on a removal or sleeping is joined too.
         /// </summary>
         public void to_endInstall()
         {
             try
             {
                 userAbort = true;
-                if ((threadDiag != null) && (threadDiag.ThreadState == ThreadState.Running))
+                if ((threadDiag != null) && threadDiag.IsAlive)
                 {
                     if (!threadDiag.Join(5000))
                     {
@@ -230,6 +230,10 @@ namespace belsatra.ViewModels
                 {
                     foreach (InstallInformation information in Informations)
                     {
+                        if (userAbort)
+                        {
+                            break;
+                        }
                         // The OS printer name is looked up by ContainerId first, then by
                         // DeviceName and InstanceId.
                         string printerName_os = SystemInfo.GetPrinterNameByContainerId(information.ContainerId);
@@ -281,7 +285,7 @@ namespace belsatra.ViewModels
                                     HLog.Info("Remove Result:" + bResult.ToString());
                                     Process(ProgressVal + perProcess, _page);
                                     // Skipped when an exception is thrown above, in which case the
-                                    // wait runs the full 45 s.
+                                    // wait runs the full 45 s and the printer counts as failed.
                                     skipForNoSorage.Set();
                                 }
                                 catch(System.Exception exi)
@@ -290,9 +294,10 @@ namespace belsatra.ViewModels
                                 }
                             });
                             uninstall.Start();
-                            // Waits at most 45 s for this printer, then aborts its thread if it is
-                            // still alive.
-                            skipForNoSorage.WaitOne(new System.TimeSpan(0,0,45));
+                            // Waits at most 45 s for this printer, counting a timeout as failed,
+                            // then aborts its thread if it is still alive.
+                            if (!skipForNoSorage.WaitOne(new System.TimeSpan(0,0,45)))
+                                failedCount++;
                             if (uninstall.IsAlive)
                                 uninstall.Abort();
 

@@ -62,6 +62,8 @@ namespace belsatra.Views
         /// <param name="e"></param>
         private void PageUsbConnectTips_Unloaded(object sender, RoutedEventArgs e)
         {
+            // The hook added on Loaded is taken off, so a later Loaded does not add a second one.
+            HwndSource.FromHwnd(frmMain)?.RemoveHook(new HwndSourceHook(WndProc));
             // Unregistering happens on a worker thread so the UI thread is not blocked while the
             // page goes away.
             Thread thread_UnRegUsbNotify = new Thread(new ParameterizedThreadStart((o) =>
