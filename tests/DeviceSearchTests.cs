@@ -31,7 +31,7 @@ namespace belsatra.Tests
         }
 
         /// <summary>
-        /// The second printer answers only after five seconds: the caller's event, set when the
+        /// The second printer answers only after a second: the caller's event, set when the
         /// first is reported, or the timeout ends the wait, and the native search is told to stop.
         /// </summary>
         [Theory]
@@ -39,7 +39,7 @@ namespace belsatra.Tests
         [InlineData(false)]
         public void SearchWsdPrinterStopsOnTheCallersEventAndOnItsTimeout(bool byEvent)
         {
-            IDevice device = NativeWorld.Load(new[] { Wsd("a", 0), Wsd("b", 5000) }).CreateDevice();
+            IDevice device = NativeWorld.Load(new[] { Wsd("a", 0), Wsd("b", 1000) }).CreateDevice();
             ManualResetEvent end = new ManualResetEvent(false);
             List<string> found = new List<string>();
             Stopwatch watch = Stopwatch.StartNew();
@@ -55,12 +55,13 @@ namespace belsatra.Tests
             }, end, byEvent ? 10000 : 300);
 
             Assert.False(hr);
-            Assert.Equal(new[] { "urn:uuid:a" }, found);
             if (!byEvent)
             {
-                // The search itself ended: its worker signals the caller's event when it returns.
-                Assert.True(end.WaitOne(1000));
+                // The search, told to stop, reports no more, and its worker leaves the caller's
+                // event alone: the caller's next search may be waiting on it.
+                Assert.False(end.WaitOne(1500));
             }
+            Assert.Equal(new[] { "urn:uuid:a" }, found);
             Assert.True(watch.ElapsedMilliseconds < 3000);
         }
     }

@@ -42,6 +42,9 @@ namespace belsatra.Models
             bool hr = false;
             IntPtr _habort = EventCore.CreateEventX(IntPtr.Zero);
             bool bEnd = false;
+            bool bLeft = false;
+            object sync = new object();
+            Thread w = null;
 
             try
             {
@@ -49,7 +52,7 @@ namespace belsatra.Models
                 // cannot end this wait at once. The caller holds the same event and can Set it to
                 // end the wait early.
                 to_end.Reset();
-                Thread w = new Thread(() =>
+                w = new Thread(() =>
                 {
                     hr = DiscoveryCore.SearchWsdPrinter((printer_json, parameter) =>
                     {
@@ -60,8 +63,16 @@ namespace belsatra.Models
                         Marshal.PtrToStructure(printer_json, _wsdInfor);
                         return wsdcallback(_wsdInfor);
                     }, IntPtr.Zero, _habort);
-                    bEnd = true;
-                    to_end.Set();
+                    // Once the caller has returned, to_end may be waited on by its next search, and
+                    // the abort event is this worker's to close.
+                    lock (sync)
+                    {
+                        bEnd = true;
+                        if (bLeft)
+                            EventCore.CloseEventX(_habort);
+                        else
+                            to_end.Set();
+                    }
                 }
                 );
                 w.Start();
@@ -83,7 +94,12 @@ namespace belsatra.Models
             }
             finally
             {
-                EventCore.CloseEventX(_habort);
+                lock (sync)
+                {
+                    bLeft = true;
+                    if (bEnd || w == null || !w.IsAlive)
+                        EventCore.CloseEventX(_habort);
+                }
             }
             return  hr;
         }
@@ -100,11 +116,14 @@ namespace belsatra.Models
             bool hr = false;
             IntPtr _habort = EventCore.CreateEventX(IntPtr.Zero);
             bool bEnd = false;
+            bool bLeft = false;
+            object sync = new object();
+            Thread w = null;
 
             try
             {
                 to_end.Reset();
-                Thread w = new Thread(() =>
+                w = new Thread(() =>
                 {
                     hr = DiscoveryCore.SearchUsbInfor((usbinfor, parameter) =>
                     {
@@ -112,8 +131,14 @@ namespace belsatra.Models
                         Marshal.PtrToStructure(usbinfor, _wsdInfor);
                         return callback(_wsdInfor);
                     }, IntPtr.Zero, _habort, ShowNotPresent);
-                    bEnd = true;
-                    to_end.Set();
+                    lock (sync)
+                    {
+                        bEnd = true;
+                        if (bLeft)
+                            EventCore.CloseEventX(_habort);
+                        else
+                            to_end.Set();
+                    }
                 }
                 );
                 w.Start();
@@ -130,7 +155,12 @@ namespace belsatra.Models
             }
             finally
             {
-                EventCore.CloseEventX(_habort);
+                lock (sync)
+                {
+                    bLeft = true;
+                    if (bEnd || w == null || !w.IsAlive)
+                        EventCore.CloseEventX(_habort);
+                }
             }
             return hr;
         }
