@@ -117,6 +117,9 @@ namespace belsatra.ViewModels
         string printerName = string.Empty;
 
         string SerialNumber = string.Empty;
+
+        // Held while ProgressVal is read and set, so a timed fill cannot undo what Process set.
+        private readonly object progressLock = new object();
         #endregion
 
         #region ctor
@@ -191,6 +194,7 @@ namespace belsatra.ViewModels
                     }
                 }
                 while (num < 3);
+                Marshal.FreeHGlobal(result);
                 // The handle is closed even if every read failed, and zeroed so it is not reused.
                 HiotCore.CloseHLM(ref hpdev);
                 hpdev = IntPtr.Zero;
@@ -205,7 +209,7 @@ namespace belsatra.ViewModels
                 userAbort = true;
                 // Join is bounded at 5 seconds so an installer stuck in a long step cannot hang
                 // the abort; the thread may keep running after this returns.
-                if (threadInstall != null && threadInstall.ThreadState == ThreadState.Running)
+                if (threadInstall != null && threadInstall.IsAlive)
                 {
                     threadInstall.Join(5000);
                 }
@@ -399,7 +403,10 @@ namespace belsatra.ViewModels
             // the default case.
             ShowMsg = page.FindResource(msg).ToString();
             HLog.Info("InstallProcess:" + ShowMsg);
-            ProgressVal = newVal;
+            lock (progressLock)
+            {
+                ProgressVal = newVal;
+            }
             // Serial number is read only at the last step and only in the Russian build; this runs
             // on the install thread and can block for several seconds on retries.
             if (process == InstallProcess.PAPP_ApplyPrinterSettings && MainBridge.RussianVersion)
@@ -423,8 +430,11 @@ namespace belsatra.ViewModels
                 {
                     // A step that finishes early sets a higher value through Process, which ends
                     // this fill at its next check.
-                    if (ProgressVal >= end || userAbort) break;
-                    ProgressVal += delta;
+                    lock (progressLock)
+                    {
+                        if (ProgressVal >= end || userAbort) break;
+                        ProgressVal += delta;
+                    }
                     Thread.Sleep(1000);
                     ShowProcessText = string.Format("{0}%", Math.Round(ProgressVal));
                 }

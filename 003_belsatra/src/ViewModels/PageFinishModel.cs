@@ -686,6 +686,9 @@ namespace belsatra.ViewModels
                 ulong m_v8 = 0;
                 if (!isaddok)
                 {
+                    // The status call left len at its reply's length, so it is set back to the
+                    // buffer's size.
+                    len = 512;
                     ret = HiotCore.GetFirmwareVersion(hiot, p, ref len);
 
                     if (ret > 0)

@@ -334,7 +334,7 @@ namespace belsatra.ViewModels
         /// <summary>
         /// Worker thread body. It resets the UI, takes a snapshot of the printers already
         /// installed, runs discovery until the timeout or an abort, then sets the final status. Any
-        /// exception is only logged, and the status it had reached at that point is kept.
+        /// exception is logged and ends the search as "no data", so it can be run again.
         /// </summary>
         void toSearch(object state)
         {
@@ -398,7 +398,7 @@ namespace belsatra.ViewModels
                             }
                             // The same device can answer more than once during one search, so its
                             // GlobalIdentity is used to add it only once.
-                            var wsddevices = from a in wsd_devices_List where a.GlobalIdentity.Equals(_infor.GlobalIdentity) select a;
+                            var wsddevices = from a in wsd_devices_List where a.GlobalIdentity.Equals(_infor.GlobalIdentity.Trim()) select a;
                             if (wsddevices.Any())
                             {
                                 return;
@@ -406,7 +406,7 @@ namespace belsatra.ViewModels
                             // A device whose UUID matches an installed printer's DevIdOrUUID is
                             // already installed. It is logged and not listed, so IsExist is always
                             // false for entries that are added.
-                            bool isPortExist = printers.Where(p => p.DevIdOrUUID.Equals(Install.GetWsdLowerUuid(_infor.GlobalIdentity))).Any();
+                            bool isPortExist = printers.Where(p => p.DevIdOrUUID.Equals(Install.GetWsdLowerUuid(_infor.GlobalIdentity.Trim()))).Any();
                             if (isPortExist)
                             {
                                 HLog.Info("printer is exist." + _infor.FriendlyName);
@@ -435,8 +435,9 @@ namespace belsatra.ViewModels
 
                 }
 
-                // This count is read on the worker thread after discovery returns. Additions
-                // already posted to the dispatcher may not have run yet.
+                // This count is read on the worker thread after discovery returns, once the
+                // additions already posted to the dispatcher have run.
+                SearchDeivcePage.PageTable.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => { }));
                 if (wsd_devices_List.Count > 0)
                 {
                     SearchStatus = SearchStatus.SearchOk;
@@ -461,6 +462,7 @@ namespace belsatra.ViewModels
             catch(Exception e)
             {
                 HLog.Info(e.StackTrace);
+                SearchStatus = SearchStatus.SearchNoData;
             }
         }
 

@@ -660,6 +660,7 @@ namespace belsatra.ViewModels
 
                         string ip = "";
                         WSD_PNP_INFOR_1 inforWsd = new WSD_PNP_INFOR_1();
+                        IntPtr buf = IntPtr.Zero;
                         try
                         {
                             // A printer not yet listed whose handle never opened gets the same
@@ -689,7 +690,7 @@ namespace belsatra.ViewModels
                             // is passed by ref and then used as the length to read, which is why
                             // it is set back to 512 before each GetPrinterIp call.
                             int bufsize = 512;
-                            IntPtr buf = System.Runtime.InteropServices.Marshal.AllocHGlobal(bufsize * 2);
+                            buf = System.Runtime.InteropServices.Marshal.AllocHGlobal(bufsize * 2);
                             if (!has_added)
                             {
                                 // At most three tries, 500 ms apart. A success sets count to 5
@@ -867,6 +868,17 @@ namespace belsatra.ViewModels
                         catch (Exception ex)
                         {
                             CsharpLog.HLog.Info(ex.StackTrace);
+                            ShowLoading(false);
+                            return;
+                        }
+                        finally
+                        {
+                            // Every way out frees the buffer and closes a handle still open.
+                            System.Runtime.InteropServices.Marshal.FreeHGlobal(buf);
+                            if (hiot != IntPtr.Zero)
+                            {
+                                Models.Core.HiotCore.CloseHLM(ref hiot);
+                            }
                         }
                         
                         page.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>

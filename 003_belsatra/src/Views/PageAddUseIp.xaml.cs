@@ -26,23 +26,25 @@ namespace belsatra.Views
 
         private void Panel_Loaded(object sender, RoutedEventArgs e)
         {
-            // Subscribed on every Loaded, so reloading the page adds another handler and shows the
-            // prompt once per subscription.
-            PrinterIPAddress.OutOfRange += (_sender, Min, Max) =>
-            {
-                TextBox t = _sender as TextBox;
-                PromptWindow promptWindow = new PromptWindow();
-                string s = (string)Application.Current.Resources["AddWiredPrinter_FormartErr"];
-                // Resource format takes {0} the entered text, {1} the minimum, {2} the maximum.
-                string text = string.Format(s, t.Text, Min, Max);
-                PopupWindowGlobal.SetDataContent(promptWindow, "Windows_Tip", text, "Btn_Know", null);
-                promptWindow.ShowDialog();
-            };
+            // Subscribed on every Loaded and unsubscribed on Unloaded, so a page loaded again
+            // still shows the prompt once.
+            PrinterIPAddress.OutOfRange += PrinterIPAddress_OutOfRange;
+        }
+
+        private void PrinterIPAddress_OutOfRange(object _sender, int Min, int Max)
+        {
+            TextBox t = _sender as TextBox;
+            PromptWindow promptWindow = new PromptWindow();
+            string s = (string)Application.Current.Resources["AddWiredPrinter_FormartErr"];
+            // Resource format takes {0} the entered text, {1} the minimum, {2} the maximum.
+            string text = string.Format(s, t.Text, Min, Max);
+            PopupWindowGlobal.SetDataContent(promptWindow, "Windows_Tip", text, "Btn_Know", null);
+            promptWindow.ShowDialog();
         }
 
         private void Panel_UnLoaded(object sender, RoutedEventArgs e)
         {
-
+            PrinterIPAddress.OutOfRange -= PrinterIPAddress_OutOfRange;
         }
     }
 }

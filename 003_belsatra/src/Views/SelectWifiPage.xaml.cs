@@ -133,6 +133,10 @@ namespace belsatra.Views
         {
             hostWinow.Closing -= hostWinow_Closing;
             combox.SelectionChanged -= wifiPageViewModel.combox_Selected;
+            if (PasswordShower != null)
+            {
+                PasswordShower.TextChanged -= PasswordShower_TextChanged;
+            }
 
         }
         /// <summary>
