@@ -14,14 +14,15 @@ namespace BigDataLibrary
 		object Instance;
 		Type countlyTyp;
 		/// <summary>
-		/// Loads the same Countly.dll that the direct calls below are bound to, from where the program
-		/// found it. Any failure is swallowed, leaving Instance null so every later call returns early.
+		/// Loads Countly.dll from this library's own folder, where the direct calls below find it too,
+		/// not from the working directory. Any failure is swallowed, leaving Instance null so every
+		/// later call returns early.
 		/// </summary>
 		public async Task Configure(string url, string token, string appver)
 		{
 			try
 			{
-				dllpath = typeof(CountlySDK.Countly).Assembly.Location;
+				dllpath = Path.Combine(Path.GetDirectoryName(typeof(PCountly).Assembly.Location), "Countly.dll");
 				assembly = Assembly.LoadFrom(dllpath);
 				Type configTyp = assembly.GetType("CountlySDK.Entities.CountlyConfig");
 				object config = Activator.CreateInstance(configTyp);
