@@ -60,7 +60,6 @@ namespace BigDataLibrary
 				{Enum.Parse(consentfeaturesTyp,"Users"), agree},
 				{Enum.Parse(consentfeaturesTyp,"Views"), agree }
 			};
-			object censentTyp = Enum.Parse(consentfeaturesTyp, "Views");
 			// SetConsent takes a dictionary keyed by ConsentFeatures itself.
 			var features = (System.Collections.IDictionary)Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(consentfeaturesTyp, typeof(bool)));
 			foreach (var item in feature) features.Add(item.Key, item.Value);
@@ -87,14 +86,13 @@ namespace BigDataLibrary
 			var userDetails = countly.BaseType.GetProperty("UserDetails").GetValue(null, null); // UserDetails
 
 			Type userTyp = userDetails.GetType();
-			Type customDetailTyp = assembly.GetType("CountlySDK.Entities.CustomInfo");
 
-			var cutomProperty = userTyp.BaseType.GetProperty("Custom");
-			var customMethod = cutomProperty.GetValue(userDetails, null); //UserDetatils.Custom
-			Type customMethodtype = customMethod.GetType();
+			var customProperty = userTyp.BaseType.GetProperty("Custom");
+			var custom = customProperty.GetValue(userDetails, null); //UserDetails.Custom
+			Type customType = custom.GetType();
 			// Each call adds one custom key/value pair to UserDetails.Custom.
-			var único = customMethodtype.GetMethod("Add");
-			único.Invoke(customMethod, new object[] { key, value });
+			var addMethod = customType.GetMethod("Add");
+			addMethod.Invoke(custom, new object[] { key, value });
 		}
 		public async Task StartSession()
 		{

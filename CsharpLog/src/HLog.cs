@@ -66,9 +66,8 @@ namespace CsharpLog
                 //获取由当前方法表示的方法
                 MethodBase method = stackFrame.GetMethod();
                 // Without a .pdb beside the assembly, GetFileName returns null and
-                // GetFileLineNumber returns 0, so the tag becomes ":Method(0)". The ?? never
-                // applies because string.Format does not return null.
-                String des = string.Format("{0}:{1}({2})", Path.GetFileName(stackFrame.GetFileName()), method.Name, stackFrame.GetFileLineNumber()) ?? "";
+                // GetFileLineNumber returns 0, so the tag becomes ":Method(0)".
+                String des = string.Format("{0}:{1}({2})", Path.GetFileName(stackFrame.GetFileName()), method.Name, stackFrame.GetFileLineNumber());
                 log.Debug(des + " - " + messsage);
             }
         }

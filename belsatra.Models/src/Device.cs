@@ -127,9 +127,9 @@ namespace belsatra.Models
                 {
                     hr = DiscoveryCore.SearchUsbInfor((usbinfor, parameter) =>
                     {
-                        USB_PNP_INFOR _wsdInfor = new USB_PNP_INFOR();
-                        Marshal.PtrToStructure(usbinfor, _wsdInfor);
-                        return callback(_wsdInfor);
+                        USB_PNP_INFOR _usbInfor = new USB_PNP_INFOR();
+                        Marshal.PtrToStructure(usbinfor, _usbInfor);
+                        return callback(_usbInfor);
                     }, IntPtr.Zero, _habort, ShowNotPresent);
                     lock (sync)
                     {
@@ -430,7 +430,7 @@ namespace belsatra.Models
         public bool GetWsdPnpInfor1(string printerIp, ref WSD_PNP_INFOR_1 infor)
         {
             bool ret = false;
-            IntPtr ptr = IntPtr.Zero; ;
+            IntPtr ptr = IntPtr.Zero;
             try
             {
                 ptr = Marshal.AllocHGlobal(Marshal.SizeOf(infor));

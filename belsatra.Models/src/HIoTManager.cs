@@ -69,9 +69,8 @@ namespace belsatra.Models
 
         #region HIoT
         /// <summary>
-        /// printerName and the list of accepted names go to OpenHLM together with their count.
-        /// _strcount must equal the array length whenever names are added or removed. Returns
-        /// IntPtr.Zero when OpenHLM throws. A non-zero handle has to be released with HiotEnd.
+        /// printerName and the list of accepted driver names go to OpenHLM together with their
+        /// count. Returns IntPtr.Zero when OpenHLM throws. A non-zero handle has to be released with HiotEnd.
         /// </summary>
         public static IntPtr HiotInit(string printerName)
         {
@@ -79,14 +78,13 @@ namespace belsatra.Models
 
             try
             {
-                string[] _str = new string[] {
+                string[] driverNames = new string[] {
                     "Mi Wireless All-in-One Inkjet Printer",
                     "Mi Wireless All-in-one Inkjet Printer",
                     "Mi Wireless All-In-One Inkjet Printer",
                     "Weltetro Ink T200 Printer",
                     "Bratelix Inkjet Printer"};
-                int _strcount = 5;
-                hprinter = HiotCore.OpenHLM(printerName, _str, _strcount);
+                hprinter = HiotCore.OpenHLM(printerName, driverNames, driverNames.Length);
             }
             catch (Exception ex)
             {
@@ -533,9 +531,7 @@ namespace belsatra.Models
 
         public static int SetConnectChannel(IntPtr printerPtr, HiotCore.PhysicalConnectCH physicalConnectCH, HiotCore.ConnectProtocol connectProtocol)
         {
-            int ret = -1; 
-            ret = 1;
-            return ret;
+            return 1;
         }
 
 
