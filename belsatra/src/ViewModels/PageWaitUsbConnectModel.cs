@@ -127,7 +127,7 @@ namespace belsatra.ViewModels
         private CheckUsbError CheckUsb(ref NotSuport2DownApp noSuport)
         {
             this.install_infor = new InstallInformation();
-            bool sreachWord = false;
+            bool pnpSearched = false;
 
             this.pnpUsbs.Clear();
             CsharpLog.HLog.Info("USB Plug in Count:" + this.DevicesPaths.Count);
@@ -170,7 +170,7 @@ namespace belsatra.ViewModels
                 if (!(InstallType != Types.InstallType.Wired && InstallType != Types.InstallType.DistributionNetwork)
                     || InstallType == Types.InstallType.WSD)
                 {
-                    sreachWord = true;
+                    pnpSearched = true;
                     this.SearchUdbDevice();
                 }
                 
@@ -209,18 +209,17 @@ namespace belsatra.ViewModels
                 if (BelsaTraGlobal.InstallDatas.ContainsKey(tag))
                 {
                     CsharpLog.HLog.Info("Add to Support:" + item.InstanceId);
-                    var tmpInfo = BelsaTraGlobal.InstallDatas[tag];
+                    var supportInfo = BelsaTraGlobal.InstallDatas[tag];
                     // Stored with '#' separators, the same form the single-path branch takes
                     // straight from DevicesPaths.
-                    tmpInfo.InstanceId = item.InstanceId.Replace(@"\", "#");
-                    tmpInfo.ContainerId = item.ContainerId;
-                    supports.Add(tmpInfo);
+                    supportInfo.InstanceId = item.InstanceId.Replace(@"\", "#");
+                    supportInfo.ContainerId = item.ContainerId;
+                    supports.Add(supportInfo);
                 }
                 else if (BelsaTraGlobal.NotSuport2DownApps.ContainsKey(tag))
                 {
                     CsharpLog.HLog.Info("NotSuport2DownApps:" + item.InstanceId);
-                    var tmpInfo = BelsaTraGlobal.NotSuport2DownApps[tag];
-                    notsuports.Add(tmpInfo);
+                    notsuports.Add(BelsaTraGlobal.NotSuport2DownApps[tag]);
                 }
                 else
                 {
@@ -253,7 +252,7 @@ namespace belsatra.ViewModels
             // After a PnP search, every usbccgp device with a VID is in the list, so unknown tags
             // there are reported as no printer rather than an unsupported one. NoSuportUsb comes
             // only from device paths.
-            if (noSuportCount > 0 && !sreachWord)
+            if (noSuportCount > 0 && !pnpSearched)
             {
                 return CheckUsbError.NoSuportUsb;
             }
@@ -478,30 +477,30 @@ namespace belsatra.ViewModels
                 CanEditInstallInformation.WaitOne();
 
                 NotSuport2DownApp noSuport = default(NotSuport2DownApp);
-                CheckUsbError e = CheckUsb(ref noSuport);
+                CheckUsbError checkResult = CheckUsb(ref noSuport);
                 
-                if (e == CheckUsbError.NoUsbInsert)//no usb insert
+                if (checkResult == CheckUsbError.NoUsbInsert)//no usb insert
                 {
                     CsharpLog.HLog.Info("no usb insert.");
                     ShowLoading(false);
 
                     ShowWarningMsg("D_MsgTitle_NoUsbInsert", "D_Msg_NoUsbInsert", "Button_Ok2");
                 }
-                else if (e == CheckUsbError.NoSuportUsb)//any other moel
+                else if (checkResult == CheckUsbError.NoSuportUsb)//any other moel
                 {
                     CsharpLog.HLog.Info("no suport usb.");
                     ShowLoading(false);
 
                     ShowMsg("D_MsgTitle", "D_Msg_NoSuportUsb", "Button_Ok2");
                 }
-                else if (e == CheckUsbError.MoreUsbInsert)
+                else if (checkResult == CheckUsbError.MoreUsbInsert)
                 {
                     CsharpLog.HLog.Info("more usb insert.");
                     ShowLoading(false);
 
                     ShowWarningMsg("D_MsgTitle_MoreUsbInsert", "D_Msg_MoreUsbInsert", "Button_Ok2");
                 }
-                else if (e == CheckUsbError.DownApp)
+                else if (checkResult == CheckUsbError.DownApp)
                 {
                     ShowLoading(false);
                     page.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
@@ -604,9 +603,9 @@ namespace belsatra.ViewModels
                                     "D_MsgTitle_NoPrinter", "D_MsgNoPrinter", "Button_Ok4", null);
                                 warning.ShowDialog();
                                 //返回云下载选择页面
-                                var page_model = new belsatra.Views.PageSelFunction();
-                                page_model.SetInstallType(Types.InstallType.USB);
-                                MainBridge.Seccondframe.Content = page_model;
+                                var sel_page = new belsatra.Views.PageSelFunction();
+                                sel_page.SetInstallType(Types.InstallType.USB);
+                                MainBridge.Seccondframe.Content = sel_page;
                             }));
 
                             return;
@@ -726,12 +725,12 @@ namespace belsatra.ViewModels
                                 // version so the shared check below passes.
                                 while (count2 < 22 && (ret <= 0 || ver == 0))
                                 {
-                                    string _res = MainBridge.Add_GetFwVersion?.Invoke(printerName);
-                                    ver = BelsaTraGlobal.String2Ver(_res);
+                                    string versionText = MainBridge.Add_GetFwVersion?.Invoke(printerName);
+                                    ver = BelsaTraGlobal.String2Ver(versionText);
                                     if (ver != 0)
                                     {
                                         ret = 1;
-                                        CsharpLog.HLog.Info(string.Format("GetFirmwareVersion error.{0}+{1}", count2, _res));
+                                        CsharpLog.HLog.Info(string.Format("GetFirmwareVersion error.{0}+{1}", count2, versionText));
                                     }
 
                                     count2++;
@@ -936,9 +935,9 @@ namespace belsatra.ViewModels
                                 "D_MsgTitle_NoPrinter", "D_MsgNoPrinter", "Button_Ok4", null);
                             warning.ShowDialog();
                             //返回云下载选择页面
-                            var page_model = new belsatra.Views.PageSelFunction();
-                            page_model.SetInstallType(Types.InstallType.USB);
-                            MainBridge.Seccondframe.Content = page_model;
+                            var sel_page = new belsatra.Views.PageSelFunction();
+                            sel_page.SetInstallType(Types.InstallType.USB);
+                            MainBridge.Seccondframe.Content = sel_page;
 
                         }));
                         return;
@@ -958,9 +957,9 @@ namespace belsatra.ViewModels
                         }
                         else
                         {
-                            var page_model = new belsatra.Views.SelectWifiPage(printerName);
+                            var wifi_page = new belsatra.Views.SelectWifiPage(printerName);
                             this.ShowLoading(false);
-                            MainBridge.Seccondframe.Content = page_model;
+                            MainBridge.Seccondframe.Content = wifi_page;
                         }
                     }));
 

@@ -48,7 +48,7 @@ namespace belsatra.Views
             this.Loaded += PageUsbConnectTips_Loaded;
             this.Unloaded += PageUsbConnectTips_Unloaded;
 
-            PrimaryButtonCommandE = new DelegateCommand() { ExecuteAction = new Action<object>(de) };
+            PrimaryButtonCommandE = new DelegateCommand() { ExecuteAction = new Action<object>(ExecuteNext) };
         }
         /// <summary>
         /// Window message id the device notices are posted with; WndProc matches on it.
@@ -148,7 +148,7 @@ namespace belsatra.Views
         /// Next
         /// </summary>
         /// <param name="o"></param>
-        private void de(object o)
+        private void ExecuteNext(object o)
         {
             if (!model.NextStep_BtnIsEnabled) return;
             model.NextCommand.Execute(null);
