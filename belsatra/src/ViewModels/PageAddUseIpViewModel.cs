@@ -35,7 +35,7 @@ namespace belsatra.ViewModels
         /// Result code written by worker_DoWork and read in worker_RunWorkerCompleted: 0 = matched,
         /// 1 = unreachable or no info, 2 = model not supported.
         /// </summary>
-        private int isShowError = 0;
+        private int errorCode = 0;
         #endregion
 
         public PageAddUseIpViewModel()
@@ -106,7 +106,7 @@ namespace belsatra.ViewModels
             
             HLog.InfoFormatted("printer ip address: {0}", ipAddressText.AddressText);
             // Reset on every attempt so a code from a previous click never carries over.
-            isShowError = 0;
+            errorCode = 0;
             ShowLoading(true);
             // A new worker is created per click. Because RunWorkerAsync is called from the UI
             // thread, RunWorkerCompleted runs back on that thread, where pages and dialogs can be
@@ -141,7 +141,7 @@ namespace belsatra.ViewModels
                 if(device == null)
                 {
                     HLog.Info("device is null.");
-                    isShowError = 1;
+                    errorCode = 1;
                 }
                 else
                 {
@@ -149,34 +149,34 @@ namespace belsatra.ViewModels
 
                     if (pnpinfo == null)
                     {
-                        isShowError = 1;
+                        errorCode = 1;
                     }
 
                     // A model is supported only when both ModelName and Manufacturer match. If
                     // several entries match, the first one is used.
-                    var ret = BelsaTraGlobal.InstallDatas.Where(a => a.Value.ModelName.Equals(pnpinfo.ModelName) && a.Value.Manufacturer.Equals(pnpinfo.Manufacturer)); ;
+                    var matches = BelsaTraGlobal.InstallDatas.Where(a => a.Value.ModelName.Equals(pnpinfo.ModelName) && a.Value.Manufacturer.Equals(pnpinfo.Manufacturer));
 
-                    if (ret.Any())
+                    if (matches.Any())
                     {
                         // Clears the 1 that may have been set just above, so a match always wins.
-                        isShowError = 0;
+                        errorCode = 0;
                         // Information is filled on the worker thread and read only after
                         // completion.
-                        Information = ret.ElementAt(0).Value;
+                        Information = matches.ElementAt(0).Value;
                         Information.GlobalIdentity = pnpinfo.GlobalIdentity;
                         Information.Ip = ipAddressText.AddressText;
                         HLog.Info("It's supported device");
                     }
                     else
                     {
-                        isShowError = 2;
+                        errorCode = 2;
                     }
                 }
             }
             else
             {
                 HLog.Info("ping false");
-                isShowError = 1;
+                errorCode = 1;
             }
         }
 
@@ -190,17 +190,17 @@ namespace belsatra.ViewModels
             if (e.Error != null)
             {
                 HLog.Error(e.Error.StackTrace);
-                isShowError = 1;
+                errorCode = 1;
             }
-            switch (isShowError)
+            switch (errorCode)
             {
                 case 1:
                     HLog.Info("No wsd printer");
                     var window = new FindWsdFailed();
                     var title = (String)Application.Current.Resources["D_MsgTitle_NoWsdPrinter"];
-                    var esti = "";
+                    var message = "";
                     var buton = (String)Application.Current.Resources["Btn_Know"];
-                    CommonStylesLib.Common.MsgWindowManager.createWindowM(title, esti, buton, null);
+                    CommonStylesLib.Common.MsgWindowManager.createWindowM(title, message, buton, null);
                     window.ShowDialog();
                     break;
                 case 2:

@@ -212,13 +212,12 @@ namespace belsatra.ViewModels
         {
             threadDiag = new Thread(() =>
             {
-                Dictionary<string, string> data = new Dictionary<string, string>();
                 var device = BelsaTraGlobal.Install.CreateDevice();
 
                 // Informations must be non-null and non-empty, because st_count is the divisor
                 // just below.
                 int st_count = Informations.Count;
-                ManualResetEvent skipForNoSorage = new ManualResetEvent(false);
+                ManualResetEvent removalDone = new ManualResetEvent(false);
                 int failedCount = 0;
                 const int processwhole = 80;
                 // Progress starts at 10 and the remaining 80 is split evenly with integer
@@ -245,7 +244,7 @@ namespace belsatra.ViewModels
                         bool bResult = false;
                         // Reset for each printer, so the wait below returns only on this printer's
                         // Set or on the timeout.
-                        skipForNoSorage.Reset();
+                        removalDone.Reset();
                         try
                         {
                             // Each removal runs on its own thread so that one which hangs can be
@@ -286,7 +285,7 @@ namespace belsatra.ViewModels
                                     Process(ProgressVal + perProcess, _page);
                                     // Skipped when an exception is thrown above, in which case the
                                     // wait runs the full 45 s and the printer counts as failed.
-                                    skipForNoSorage.Set();
+                                    removalDone.Set();
                                 }
                                 catch(System.Exception exi)
                                 {
@@ -296,7 +295,7 @@ namespace belsatra.ViewModels
                             uninstall.Start();
                             // Waits at most 45 s for this printer, counting a timeout as failed,
                             // then aborts its thread if it is still alive.
-                            if (!skipForNoSorage.WaitOne(new System.TimeSpan(0,0,45)))
+                            if (!removalDone.WaitOne(new System.TimeSpan(0,0,45)))
                                 failedCount++;
                             if (uninstall.IsAlive)
                                 uninstall.Abort();
@@ -305,7 +304,7 @@ namespace belsatra.ViewModels
                         }
                         catch (System.Exception exx)
                         {
-                            skipForNoSorage.Reset();
+                            removalDone.Reset();
                             HLog.Info(exx.StackTrace);
                         }
 
@@ -372,10 +371,8 @@ namespace belsatra.ViewModels
         {
             // Progress is not clamped; callers pass 10, per-printer increments and 100.
             // ProgressVal is set last, after the texts.
-            string infor = "PagePrinterDiagProcess";
-
             ShowProcessText = string.Format("{0}%", ival);
-            ShowMsg = page.FindResource(infor).ToString();
+            ShowMsg = page.FindResource("PagePrinterDiagProcess").ToString();
             HLog.Info("InstallProcess:" + ShowMsg);
             ProgressVal = ival;
         }

@@ -33,11 +33,11 @@ namespace belsatra.Views
 
         private void PrinterIPAddress_OutOfRange(object _sender, int Min, int Max)
         {
-            TextBox t = _sender as TextBox;
+            TextBox textBox = _sender as TextBox;
             PromptWindow promptWindow = new PromptWindow();
-            string s = (string)Application.Current.Resources["AddWiredPrinter_FormartErr"];
+            string format = (string)Application.Current.Resources["AddWiredPrinter_FormartErr"];
             // Resource format takes {0} the entered text, {1} the minimum, {2} the maximum.
-            string text = string.Format(s, t.Text, Min, Max);
+            string text = string.Format(format, textBox.Text, Min, Max);
             PopupWindowGlobal.SetDataContent(promptWindow, "Windows_Tip", text, "Btn_Know", null);
             promptWindow.ShowDialog();
         }

@@ -29,7 +29,7 @@ namespace belsatra.Views
             // The model is created here rather than at the field because it needs this page.
             printerProcessModel = new PageDiagPrinterProcessModel(this);
             this.DataContext = this.printerProcessModel;
-            Loaded += PageAddPrinterProcess_Loaded;
+            Loaded += PageDiagPrinterProcess_Loaded;
             BackCommandE = new DelegateCommand
             {
                 ExecuteAction = new Action<object>(o =>
@@ -43,7 +43,7 @@ namespace belsatra.Views
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        void PageAddPrinterProcess_Loaded(object sender, RoutedEventArgs e)
+        void PageDiagPrinterProcess_Loaded(object sender, RoutedEventArgs e)
         {
             
             var closeCommand = new DelegateCommand

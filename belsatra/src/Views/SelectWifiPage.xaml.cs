@@ -59,18 +59,18 @@ namespace belsatra.Views
             // The template parts exist only once the page has loaded, so they are looked up here
             // rather than in the constructor. Either list may be empty, which leaves that field
             // null.
-            var tmpLists = this.GetChildObjects<TextBox>(passwordBox, "PART_PasswordShower");
-            if (tmpLists.Count > 0)
+            var passwordShowers = this.GetChildObjects<TextBox>(passwordBox, "PART_PasswordShower");
+            if (passwordShowers.Count > 0)
             {
-                PasswordShower = tmpLists[0];
+                PasswordShower = passwordShowers[0];
                 PasswordShower.TextChanged += PasswordShower_TextChanged;
             }
 
 
-            var tmpLists2 = this.GetChildObjects<ToggleButton>(passwordBox, "PART_ToggleEye");
-            if (tmpLists2.Count > 0)
+            var toggleEyes = this.GetChildObjects<ToggleButton>(passwordBox, "PART_ToggleEye");
+            if (toggleEyes.Count > 0)
             {
-                ToggleEye = tmpLists2[0];
+                ToggleEye = toggleEyes[0];
             }
 
             // The page hooks the host window's Closing here and unhooks it in Panel_UnLoaded, so a
@@ -146,22 +146,22 @@ namespace belsatra.Views
         private void Combo_TextChanged(object sender, TextChangedEventArgs e)
         {
             //获取用户输入数据
-            var tmpStr = combox.Text;
+            var inputText = combox.Text;
             // The hint text and empty input are exempt from the length limit.
-            if (!string.IsNullOrEmpty(tmpStr) && tmpStr != SelectWifiPageViewModel.SSID_HINTTEXT)
+            if (!string.IsNullOrEmpty(inputText) && inputText != SelectWifiPageViewModel.SSID_HINTTEXT)
             {
-                if (tmpStr.Length > 32)
+                if (inputText.Length > 32)
                 {
 
                     combox.Foreground = new SolidColorBrush(Colors.Black);
                     // Example: a 40-character paste keeps its first 32 characters. Setting Text
                     // raises this handler again, but the text is now 32 long, so it does not trim
                     // a second time.
-                    combox.Text = tmpStr.Substring(0, 32);
+                    combox.Text = inputText.Substring(0, 32);
                     //光标位置，一般在字母最后
-                    TextBox Texts = (TextBox)combox.Template.FindName("PART_EditableTextBox", combox);
+                    TextBox editableTextBox = (TextBox)combox.Template.FindName("PART_EditableTextBox", combox);
                     // Assigning Text moves the caret, so it is put back at the end of the text.
-                    Texts.SelectionStart = Texts.Text.Length;
+                    editableTextBox.SelectionStart = editableTextBox.Text.Length;
 
                 }
 
