@@ -141,7 +141,7 @@ namespace belsatra.ViewModels
             {
                 exinmainlist = MainBridge.Add_IsExistInMainList(printerName);
             }
-            int num = 0;
+            int tries = 0;
             string sn = string.Empty;
             if (exinmainlist)
             {
@@ -165,36 +165,36 @@ namespace belsatra.ViewModels
                     if (hpdev != IntPtr.Zero)
                     {
                         // Setting the counter to 3 ends the retry loop on success.
-                        num = 3;
+                        tries = 3;
                     }
                     else
                     {
-                        num++;
+                        tries++;
                         Thread.Sleep(2000);
                         HLog.Info("OpenHLM error");
                     }
                 }
-                while (num < 3);
-                num = 0;
+                while (tries < 3);
+                tries = 0;
                 int count = 512;
-                IntPtr result = Marshal.AllocHGlobal(count * sizeof(char));
+                IntPtr buffer = Marshal.AllocHGlobal(count * sizeof(char));
                 do
                 {
                     sn = HIoTManager.GetSerialNumber(hpdev);
                     if (!string.IsNullOrEmpty(sn))
                     {
-                        num = 3;
+                        tries = 3;
                         SerialNumber = sn;
                     }
                     else
                     {
-                        num++;
+                        tries++;
                         Thread.Sleep(500);
                         HLog.Info("GetSerialNumber error." + sn);
                     }
                 }
-                while (num < 3);
-                Marshal.FreeHGlobal(result);
+                while (tries < 3);
+                Marshal.FreeHGlobal(buffer);
                 // The handle is closed even if every read failed, and zeroed so it is not reused.
                 HiotCore.CloseHLM(ref hpdev);
                 hpdev = IntPtr.Zero;

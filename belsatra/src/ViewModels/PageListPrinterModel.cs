@@ -163,19 +163,19 @@ namespace belsatra.ViewModels
                     {
                         return;
                     }
-                    WsdDeviceInforViewModel wdifv = o as WsdDeviceInforViewModel;
+                    WsdDeviceInforViewModel wsdDevice = o as WsdDeviceInforViewModel;
                     InstallInformation instalInfor = new InstallInformation();
                     // The model's install data is used when one matches, otherwise an empty
                     // InstallInformation is filled in. The address and identity always come from
                     // the discovered device.
-                    var iis = from a in BelsaTraGlobal.InstallDatas where a.Value.ModelName.Equals(wdifv.ModelName) select a;
+                    var iis = from a in BelsaTraGlobal.InstallDatas where a.Value.ModelName.Equals(wsdDevice.ModelName) select a;
                     if (iis.Any())
                     {
                         instalInfor = iis.First().Value;
                     }
-                    HLog.Info("To add printer: " + wdifv.FriendlyName);
-                    instalInfor.GlobalIdentity = wdifv.GlobalIdentity;
-                    instalInfor.Ip = wdifv.IpAddress;
+                    HLog.Info("To add printer: " + wsdDevice.FriendlyName);
+                    instalInfor.GlobalIdentity = wsdDevice.GlobalIdentity;
+                    instalInfor.Ip = wsdDevice.IpAddress;
                     instalInfor.IsWsdDirect = false;
                     // The search is stopped before leaving the page so the worker thread no longer
                     // posts devices into a list that nobody shows.
@@ -406,8 +406,8 @@ namespace belsatra.ViewModels
                             // A device whose UUID matches an installed printer's DevIdOrUUID is
                             // already installed. It is logged and not listed, so IsExist is always
                             // false for entries that are added.
-                            bool isPortExist = printers.Where(p => p.DevIdOrUUID.Equals(Install.GetWsdLowerUuid(_infor.GlobalIdentity.Trim()))).Any();
-                            if (isPortExist)
+                            bool isInstalled = printers.Where(p => p.DevIdOrUUID.Equals(Install.GetWsdLowerUuid(_infor.GlobalIdentity.Trim()))).Any();
+                            if (isInstalled)
                             {
                                 HLog.Info("printer is exist." + _infor.FriendlyName);
                             }
@@ -422,7 +422,7 @@ namespace belsatra.ViewModels
                                     IpAddress = wsdPrinter.XAddrs.Trim(),
                                     GlobalIdentity = wsdPrinter.GlobalIdentity.Trim(),
                                     AddCommand = NextCommand,
-                                    IsExist = isPortExist,
+                                    IsExist = isInstalled,
                                     Icon = "pack://Application:,,,/belsatra.Resource;component/Images/" + pis.ElementAt(0).Value.Icon
                                 });
                             }
@@ -470,7 +470,7 @@ namespace belsatra.ViewModels
         {
             // endSearch can block for up to a second, so it runs on a task to keep navigating back
             // responsive.
-            new Task(dv).Start();
+            new Task(runEndSearch).Start();
 
             MainBridge.AllowBack = true;
             if (MainBridge.Seccondframe.CanGoBack)
@@ -485,10 +485,10 @@ namespace belsatra.ViewModels
             PromptWindow window = new PromptWindow();
             belsatra.Views.CustomWindows.PopupWindowGlobal.SetDataContent(window, "D_MsgExitTitle", "D_MsgExitCommonContent", "Button_Ok", "Button_CancelTips");
 
-            var wind = window.ShowDialog();
+            var dialogResult = window.ShowDialog();
             // ShowDialog returns a nullable bool, and only an explicit true confirms the exit.
             // Clearing the frame content ends the assistant.
-            if (wind == true)
+            if (dialogResult == true)
             {
                 MainBridge.Seccondframe.Content = null;
             }
@@ -507,7 +507,7 @@ namespace belsatra.ViewModels
             }
         }
 
-        void dv()
+        void runEndSearch()
         {
             this.endSearch();
         }
