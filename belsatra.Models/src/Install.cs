@@ -13,8 +13,7 @@ namespace belsatra.Models
         public void InstallInit()
         {
             // A zero pointer is passed to the init call.
-            IntPtr p1 = IntPtr.Zero;
-            InstallCore.HGlobalInit(p1);                   
+            InstallCore.HGlobalInit(IntPtr.Zero);
         }
         public void InstalllClean()
         {
@@ -68,10 +67,8 @@ namespace belsatra.Models
             {
                 PRINTER_PROPERTY printer_properties = new PRINTER_PROPERTY();
                 printer.GetPrinter(printerName, ref printer_properties);
-                string last_port = printer_properties.PortName;
                 // The printer is moved onto the LPT1: port before it is deleted, so the deletion
-                // does not run while it still points at its earlier port. last_port keeps the old
-                // value but is not used after this.
+                // does not run while it still points at its earlier port.
                 printer_properties.PortName = "LPT1:";
                 printer.SetPrinter(printerName, printer_properties);
                 if (!(hr = printer.RemovePrinter(printerName)))
@@ -114,10 +111,10 @@ namespace belsatra.Models
             // and is not lowered, so callers compare case-sensitively against whatever it
             // returned.
             Regex reg = new Regex("([^}{:-]+(-[^}{:-]+){4})");
-            Match math = reg.Match(GlobalIdentity);
-            if (math.Success)
+            Match match = reg.Match(GlobalIdentity);
+            if (match.Success)
             {
-                return math.Groups[1].ToString().ToLower();
+                return match.Groups[1].ToString().ToLower();
             }
             return GlobalIdentity;
         }
@@ -160,15 +157,15 @@ namespace belsatra.Models
             // Keeps each scanner that shares a container id with a matched IPP printer. A scanner
             // is listed once for every matching printer, so a repeat attempt may run against an id
             // already removed.
-            List<DEVICE_INFOR> result_tmp = scanners.Join(ipps,
+            List<DEVICE_INFOR> matched_scanners = scanners.Join(ipps,
                 s=>s.ContainerId.ToUpper(),
                 ipp=>ipp.Containerid.ToUpper(),
                 (s,ipp)=>s
                 ).ToList();
 
-            CsharpLog.HLog.Info(string.Format("to remove scanner.{0}\thr:{1}",result_tmp.Count,hr));
+            CsharpLog.HLog.Info(string.Format("to remove scanner.{0}\thr:{1}",matched_scanners.Count,hr));
             RDExit exit = RDExit.RD_OK;
-            foreach(DEVICE_INFOR d in result_tmp)
+            foreach(DEVICE_INFOR d in matched_scanners)
             {
                 CsharpLog.HLog.Debug("to remove scanner."+d.Name);
                 // Entries with an empty DevId are skipped without changing exit. Only RD_ERROR
@@ -243,9 +240,6 @@ namespace belsatra.Models
                 CsharpLog.HLog.Info("usb instance id error: "+uuid_or_instanceid);
                 return new InstallResult(RDExit.RD_ERROR, 0, InstallProcess.REMOVEUSBPRINTER_STOPPING_COMPOSITE_DEVICE);
             }
-            string vid = match.Groups[1].Value.ToLower();
-            string pid = match.Groups[2].Value.ToLower();
-            string address_interface = match.Groups[4].Value.ToLower();
             reg = new Regex("USB\\\\VID_([^#_&]+)&PID_([^#_&]+)&MI_([^#_&]+)\\\\(([^#&]+&)+)[^#&]+");
             bool hr = true;
 
@@ -351,7 +345,7 @@ namespace belsatra.Models
             // everything under them. Devices with a USBPRINT child are removed before the printer
             // queues.
             List<DEVICE_INFOR> _usb_normal_devices = _devices.Where(_d => string.IsNullOrEmpty(_d.Children)).ToList();
-            List<DEVICE_INFOR> _usb_normal_devices2 = _devices.Where(_d => !string.IsNullOrEmpty(_d.Children) && _d.Children.IndexOf("USBPRINT") == -1).ToList();
+            List<DEVICE_INFOR> _usb_composite_devices = _devices.Where(_d => !string.IsNullOrEmpty(_d.Children) && _d.Children.IndexOf("USBPRINT") == -1).ToList();
             List<DEVICE_INFOR> _children_usbprint = _devices.Where(_d => !string.IsNullOrEmpty(_d.Children) && _d.Children.IndexOf("USBPRINT")!=-1).ToList();
 
             CsharpLog.HLog.Info(string.Format("to remove rest. {0}",_usb_normal_devices.Count));
@@ -415,8 +409,8 @@ namespace belsatra.Models
                 return new InstallResult(RDExit.RD_ERROR, 0, InstallProcess.REMOVEUSBPRINTER_STOPPING_COMPOSITE_DEVICE);
             }
 
-            CsharpLog.HLog.Info(string.Format("to remove USB Composite Device. {0}", _usb_normal_devices2.Count));
-            exit = RemoveDeviceByList(device, _usb_normal_devices2);
+            CsharpLog.HLog.Info(string.Format("to remove USB Composite Device. {0}", _usb_composite_devices.Count));
+            exit = RemoveDeviceByList(device, _usb_composite_devices);
 
             if (exit == RDExit.RD_ERROR)
             {
@@ -661,8 +655,7 @@ namespace belsatra.Models
             // returned as the result.
             exit = mergeInstallRDExit(exit, loop_exit);
 
-            InstallResult result = new InstallResult(exit, 0, InstallProcess.REMOVEUSBPRINTER_STOPPING_COMPOSITE_DEVICE);
-            return result;
+            return new InstallResult(exit, 0, InstallProcess.REMOVEUSBPRINTER_STOPPING_COMPOSITE_DEVICE);
         }
     
         private InstallResult RemoveCurrentPrinter(IDevice device, IPrinter printer, DeviceInstallType type, string uuid_or_instanceid, string deviceName, InstallNotify notify, StopPrinterLoop onStopPrinterLoop)
@@ -777,15 +770,15 @@ namespace belsatra.Models
                 // A WSD printer counts as found only when its port matches a WSD printer device's
                 // port and its own id equals the requested uuid. The first such pair gives the
                 // name.
-                var al_3 = from p in printers
-                           join ds in _devices
-                           on p.PortName equals ds.PortName
-                           where p.DevIdOrUUID.Equals(_uuid)
-                           select new { ds = ds, pr = p };
+                var wsd_matches = from p in printers
+                                  join ds in _devices
+                                  on p.PortName equals ds.PortName
+                                  where p.DevIdOrUUID.Equals(_uuid)
+                                  select new { ds = ds, pr = p };
 
-                if (al_3.Any())
+                if (wsd_matches.Any())
                 {
-                    printerName = al_3.ElementAt(0).pr.PrinterName;
+                    printerName = wsd_matches.ElementAt(0).pr.PrinterName;
                     result.Exit = RDExit.RD_OK;
                 }
             }
@@ -811,26 +804,26 @@ namespace belsatra.Models
                     return result;
                 }
 
-                var al_1 = from p in printers
-                           join ds in _devices
-                           on p.PortName equals ds.PortName
-                           select new { ds = ds, pr = p };
-                var al_2 = from p in printers
-                           join ds in _devices
-                           on p.DevIdOrUUID equals ds.DevId
-                           select new { ds = ds, pr = p };
+                var port_matches = from p in printers
+                                   join ds in _devices
+                                   on p.PortName equals ds.PortName
+                                   select new { ds = ds, pr = p };
+                var id_matches = from p in printers
+                                 join ds in _devices
+                                 on p.DevIdOrUUID equals ds.DevId
+                                 select new { ds = ds, pr = p };
 
-                // A port match wins over a container-id match. The result stays RD_ERROR when the
+                // A port match wins over a device-id match. The result stays RD_ERROR when the
                 // chosen printer has an empty name.
-                if (al_1.Any()||al_2.Any())
+                if (port_matches.Any()||id_matches.Any())
                 {
-                    if (al_1.Any())
+                    if (port_matches.Any())
                     {
-                        printerName = al_1.ElementAt(0).pr.PrinterName;
+                        printerName = port_matches.ElementAt(0).pr.PrinterName;
                     }
                     else
                     {
-                        printerName = al_2.ElementAt(0).pr.PrinterName;
+                        printerName = id_matches.ElementAt(0).pr.PrinterName;
                     }
 
                     if (!string.IsNullOrEmpty(printerName))
@@ -1150,21 +1143,21 @@ namespace belsatra.Models
                 return string.Empty;
             }
 
-            var al_1 = from p in printers
-                       join ds in _devices
-                       on p.PortName equals ds.PortName
-                       select new { ds = ds, pr = p };
+            var port_matches = from p in printers
+                               join ds in _devices
+                               on p.PortName equals ds.PortName
+                               select new { ds = ds, pr = p };
 
-            var al_2 = from p in printers
-                       join ds in _devices
-                       on p.DevIdOrUUID equals ds.DevId
-                       select new { ds = ds, pr = p };
+            var id_matches = from p in printers
+                             join ds in _devices
+                             on p.DevIdOrUUID equals ds.DevId
+                             select new { ds = ds, pr = p };
 
-            // A port match is preferred over a container-id match. When neither matches, both
+            // A port match is preferred over a device-id match. When neither matches, both
             // lists are logged as JSON and an empty string is returned.
-            if (al_1.Any()) return al_1.ElementAt(0).pr.PrinterName;
+            if (port_matches.Any()) return port_matches.ElementAt(0).pr.PrinterName;
 
-            if (al_2.Any()) return al_2.ElementAt(0).pr.PrinterName;
+            if (id_matches.Any()) return id_matches.ElementAt(0).pr.PrinterName;
 
             CsharpLog.HLog.Info(Newtonsoft.Json.JsonConvert.SerializeObject(printers));
             CsharpLog.HLog.Info(Newtonsoft.Json.JsonConvert.SerializeObject(_devices));
@@ -1223,9 +1216,9 @@ namespace belsatra.Models
 
                 // The port name is held in lower case here, and every comparison below is made
                 // against this lower-case form.
-                string upper_port = printer_properties.PortName.ToLower();
+                string lower_port = printer_properties.PortName.ToLower();
 
-                if (upper_port.IndexOf("wsd") != -1)
+                if (lower_port.IndexOf("wsd") != -1)
                 {
                     string uuid = iPrinter.GetWsdPortGlobalIdentity(printer_properties.PortName);
                     CsharpLog.HLog.Info("uuid:" + uuid);
@@ -1235,7 +1228,7 @@ namespace belsatra.Models
                         {
                             if (_infor.InstanceId.IndexOf("WSD") != -1)
                             {
-                                if (upper_port == _getPortName(_infor.InstanceId, DeviceInstallType.TYPE_WSD))
+                                if (lower_port == _getPortName(_infor.InstanceId, DeviceInstallType.TYPE_WSD))
                                 {
                                     // The uuid is given the "urn:uuid:" prefix only to keep the
                                     // same form as a port's global identity. GetWsdLowerUuid
@@ -1263,14 +1256,14 @@ namespace belsatra.Models
                     return result.Exit==RDExit.RD_OK||result.Exit==RDExit.RD_REBOOT;
 
                 }
-                else if (upper_port.IndexOf("usb") != -1)
+                else if (lower_port.IndexOf("usb") != -1)
                 {
                     //search all printers by driver name
                     List<PRINTER_INFOR> printers = new List<PRINTER_INFOR>();
                     bool hr = iPrinter.EnumPrinter(printer_properties.DriverName,delegate (PRINTER_INFOR _infor)
                     {
                         _infor.PortName = _infor.PortName.ToLower();
-                        if (_infor.PortName == upper_port)
+                        if (_infor.PortName == lower_port)
                         {
                             _infor.DevIdOrUUID = GetWsdLowerUuid( _infor.DevIdOrUUID);
                             printers.Add(_infor);
@@ -1308,17 +1301,17 @@ namespace belsatra.Models
                     }
 
 
-                    var al_1 = from p in printers
-                               join d in _devices
-                               on p.DevIdOrUUID equals d.ContainerId
-                               where p.PortName== upper_port
-                               select d;
+                    var device_matches = from p in printers
+                                         join d in _devices
+                                         on p.DevIdOrUUID equals d.ContainerId
+                                         where p.PortName== lower_port
+                                         select d;
 
-                    List<DEVICE_INFOR> result_tmp = al_1.ToList();
+                    List<DEVICE_INFOR> matched_devices = device_matches.ToList();
 
-                    if(result_tmp.Any())
+                    if(matched_devices.Any())
                     {
-                        DEVICE_INFOR d = result_tmp.First();
+                        DEVICE_INFOR d = matched_devices.First();
                         // Device enumeration reports instance ids with backslashes.
                         // RemoveUsbPrinter parses the '#' form, so the separators are swapped
                         // before the call.

@@ -24,7 +24,7 @@ namespace belsatra.ViewModels
     /// <summary>
     /// View model for the screen that lists web-services printers found on the network. A search
     /// runs on its own thread, and every list or status change it makes is marshalled back to the
-    /// dispatcher of SearchDeivcePage.PageTable.
+    /// dispatcher of SearchDeivcePage.CurrentPage.
     /// </summary>
     public class PageListPrinterModel : ViewModelBase
     {
@@ -283,7 +283,7 @@ namespace belsatra.ViewModels
                 RaisePropertyChanged("SearchStatus");
                 RaisePropertyChanged("ReserchButtonVisibility");
                 RaisePropertyChanged("SearchStatusVisibility");
-                SearchDeivcePage.PageTable.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(()=>
+                SearchDeivcePage.CurrentPage.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(()=>
                 {
                     if (searchStatus == SearchStatus.Searching)
                     {
@@ -344,7 +344,7 @@ namespace belsatra.ViewModels
                 ablortEvent.Reset();
                 // Invoke, not BeginInvoke, so the list is cleared before any discovered device can
                 // be posted into it.
-                SearchDeivcePage.PageTable.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+                SearchDeivcePage.CurrentPage.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                 {
                     this.Searching = true;
                     ManualBtStr = "Primary";
@@ -383,7 +383,7 @@ namespace belsatra.ViewModels
                     {
                         // Each device is handled on the UI thread, because the list is bound to
                         // the view and holds the only state that duplicate checks can read safely.
-                        SearchDeivcePage.PageTable.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action<WSD_PNP_INFOR>((wsdPrinter) =>
+                        SearchDeivcePage.CurrentPage.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action<WSD_PNP_INFOR>((wsdPrinter) =>
                         {
                             // Only models present in the install data are listed. The model name
                             // from discovery is trimmed before the match, but the manufacturer is
@@ -437,7 +437,7 @@ namespace belsatra.ViewModels
 
                 // This count is read on the worker thread after discovery returns, once the
                 // additions already posted to the dispatcher have run.
-                SearchDeivcePage.PageTable.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => { }));
+                SearchDeivcePage.CurrentPage.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => { }));
                 if (wsd_devices_List.Count > 0)
                 {
                     SearchStatus = SearchStatus.SearchOk;

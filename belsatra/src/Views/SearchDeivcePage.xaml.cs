@@ -24,12 +24,12 @@ namespace belsatra.Views
         /// <summary>
         /// Holds the most recently constructed page.
         /// </summary>
-        static public SearchDeivcePage PageTable = null;
+        static public SearchDeivcePage CurrentPage = null;
         PageListPrinterModel pageListPrinterModel = null;
         public SearchDeivcePage()
         {
             InitializeComponent();
-            PageTable = this;
+            CurrentPage = this;
             DeviceListDataTemplateSelector._pageListPrinter = this;
             pageListPrinterModel = new PageListPrinterModel();
             DataContext = pageListPrinterModel;
