@@ -118,10 +118,9 @@ namespace belsatra
                 HLog.Error($"load file is error.{target}");
                 return;
             }
-            var nss = ass.GetTypes();
             // Matched by full type name rather than by interface, so renaming or moving that class
             // silently leaves Install null.
-            var ins = nss.Where(a => a.FullName.Equals("belsatra.Models.Install"));
+            var ins = ass.GetTypes().Where(a => a.FullName.Equals("belsatra.Models.Install"));
             if (!ins.Any())
             {
                 HLog.Error($"not found install class.");
@@ -183,12 +182,12 @@ namespace belsatra
                                 NotSuport = new Dictionary<string, NotSuport2DownApp>()
                             };
 
-                            var dbOfj = Newtonsoft.Json.JsonConvert.DeserializeAnonymousType(configText, def);
+                            var deviceConfig = Newtonsoft.Json.JsonConvert.DeserializeAnonymousType(configText, def);
                             // A JSON without Suports leaves InstallDatas empty rather than null.
-                            InstallDatas = dbOfj.Suports ?? new Dictionary<string, InstallInformation>();
-                            if (dbOfj.NotSuport != null)
+                            InstallDatas = deviceConfig.Suports ?? new Dictionary<string, InstallInformation>();
+                            if (deviceConfig.NotSuport != null)
                             {
-                                NotSuport2DownApps = dbOfj.NotSuport;
+                                NotSuport2DownApps = deviceConfig.NotSuport;
                             }
                         }
                         catch (Exception ex)
@@ -230,7 +229,7 @@ namespace belsatra
                 mrd.Add(rs);
             }
             //显示服务器那边的界面语言
-            var lc2 = Views.Common.InstallLanguage.ChangeLanguage(Application.Current.Resources, lang);
+            Views.Common.InstallLanguage.ChangeLanguage(Application.Current.Resources, lang);
         }
         /// <summary>
         /// 释放资源
@@ -302,8 +301,8 @@ namespace belsatra
             // for it.
             ManagementObject os = search.Get().Cast<ManagementObject>().FirstOrDefault();
 
-            string osName = ((ManagementBaseObject)os).Properties["Caption"].Value.ToString();
-            string osVersion = ((ManagementBaseObject)os).Properties["Version"].Value.ToString();
+            string osName = os.Properties["Caption"].Value.ToString();
+            string osVersion = os.Properties["Version"].Value.ToString();
 
             // Windows 11 is tested after Windows 10 on the caption text, and Windows 8.1 is caught
             // by the Windows 8 branch; any caption not listed is treated as Win7.
@@ -332,17 +331,17 @@ namespace belsatra
         /// </summary>
         public static int getAppSettingIntVal(string key, int def_val)
         {
-            int tempi = def_val;
+            int value = def_val;
             if (ModleSettings != null)
             {
                 var nv = ModleSettings.AppSettings.Settings[key];
                 if (nv != null && !string.IsNullOrEmpty(nv.Value))
                 {
-                    if (!int.TryParse(nv.Value.Trim(), out tempi))
-                        tempi = def_val;
+                    if (!int.TryParse(nv.Value.Trim(), out value))
+                        value = def_val;
                 }
             }
-            return tempi;
+            return value;
         }
 
     }

@@ -14,7 +14,6 @@ using System.Runtime.InteropServices;
 using System.ServiceProcess;
 using System.Threading;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Threading;
 
 namespace belsatra.ViewModels
@@ -179,7 +178,7 @@ namespace belsatra.ViewModels
         }
 
         private Views.PageFinish mPage = null;
-        private Thread _hiot = null;
+        private Thread _statusThread = null;
         private Visibility loadingWaitVisibility = Visibility.Collapsed;
 
         public PageFinishModel()
@@ -214,17 +213,17 @@ namespace belsatra.ViewModels
             page.PrimaryTextE = page.FindResource("Button_Finish").ToString();
 
             string msgid = "PageFinish_AddFailed";
-            bool ispihaj = false;
+            bool needPrintHeadAdjust = false;
             // If isPrintHeadAdjust is not set, ?.Invoke gives null, and null == false is false, so
             // calibration is not offered.
             if (Information.NeedPrintHeadAdjust && (MainBridge.isPrintHeadAdjust?.Invoke(Information.SerialNumber) == false))
             {
-                ispihaj = true;
+                needPrintHeadAdjust = true;
             }
             if (Result.Exit == Models.Interfaces.RDExit.USER_OK)
             {
                 msgid = "PageFinish_AddOk";
-                if (ispihaj) //需要打印校准
+                if (needPrintHeadAdjust) //需要打印校准
                 {
                     PrinterAdjustVisibility = Visibility.Visible;
                     AddErrorVisibility = Visibility.Visible;
@@ -234,7 +233,7 @@ namespace belsatra.ViewModels
                     RetryRebootCommandTextE = page.FindResource("PageFinish_PrintHeadAdjust").ToString();
                     RetryRebootCommandE.ExecuteAction = new Action<object>(async o =>
                     {
-                        ((ContentControl)MainBridge.Seccondframe).Content = null;
+                        MainBridge.Seccondframe.Content = null;
                         MainBridge.updateLastUsageTime(this.Information.PrinterName);
                         MainBridge.AdddPrinterOk?.Invoke(null);
 
@@ -264,7 +263,7 @@ namespace belsatra.ViewModels
                     {
                         ExecuteAction = async o =>
                         {
-                            ((ContentControl)MainBridge.Seccondframe).Content = null;
+                            MainBridge.Seccondframe.Content = null;
                             MainBridge.updateLastUsageTime(this.Information.PrinterName);
                             MainBridge.AdddPrinterOk?.Invoke(null);
 
@@ -285,7 +284,7 @@ namespace belsatra.ViewModels
             else if (Result.Exit == Models.Interfaces.RDExit.USER_OK_REBOOT)
             {
                 msgid = "PageFinish_AddOk";
-                if (ispihaj) //需要打印校准
+                if (needPrintHeadAdjust) //需要打印校准
                 {
                     PrinterAdjustVisibility = Visibility.Visible;
                     AddErrorVisibility = Visibility.Visible;
@@ -295,7 +294,7 @@ namespace belsatra.ViewModels
                     RetryRebootCommandTextE = page.FindResource("PageFinish_PrintHeadAdjust").ToString();
                     RetryRebootCommandE.ExecuteAction = new Action<object>(async o =>
                     {
-                        ((ContentControl)MainBridge.Seccondframe).Content = null;
+                        MainBridge.Seccondframe.Content = null;
                         MainBridge.updateLastUsageTime(this.Information.PrinterName);
 
                         MainBridge.AdddPrinterOk?.Invoke(null);
@@ -343,7 +342,7 @@ namespace belsatra.ViewModels
                     {
                         ExecuteAction = new Action<object>(async o =>
                         {
-                            ((ContentControl)MainBridge.Seccondframe).Content = null;
+                            MainBridge.Seccondframe.Content = null;
                             MainBridge.updateLastUsageTime(this.Information.PrinterName);
                             MainBridge.AdddPrinterOk?.Invoke(null);
 
@@ -375,7 +374,7 @@ namespace belsatra.ViewModels
                 {
                     ExecuteAction = async o =>
                     {
-                        ((ContentControl)MainBridge.Seccondframe).Content = new PageSelFunction();
+                        MainBridge.Seccondframe.Content = new PageSelFunction();
                         await BigDataProvider.BigDataInstance.RecordEvent("ChooseOtherWayAfterAddFailed");
                     }
                 };
@@ -399,7 +398,7 @@ namespace belsatra.ViewModels
                         // Retry restarts the add on a fresh process page with the same printer
                         // information and install type.
                         PageAddPrinterProcess processPage = new PageAddPrinterProcess();
-                        ((ContentControl)MainBridge.Seccondframe).Content = processPage;
+                        MainBridge.Seccondframe.Content = processPage;
                         processPage.SetInfor(Information, InstallType);
                         await BigDataProvider.BigDataInstance.RecordEvent("RetryAfterAddFailed");
                     });
@@ -417,7 +416,7 @@ namespace belsatra.ViewModels
                 {
                     ExecuteAction = async o =>
                     {
-                        ((ContentControl)MainBridge.Seccondframe).Content = null;
+                        MainBridge.Seccondframe.Content = null;
                         await BigDataProvider.BigDataInstance.RecordEvent("GoHomeAfterAddFailed");
                     }
                 };
@@ -427,7 +426,7 @@ namespace belsatra.ViewModels
                 {
                     ExecuteAction = async o =>
                     {
-                        ((ContentControl)MainBridge.Seccondframe).Content = new PageSelFunction();
+                        MainBridge.Seccondframe.Content = new PageSelFunction();
                         await BigDataProvider.BigDataInstance.RecordEvent("ChooseOtherWayAfterAddFailed");
                     }
                 };
@@ -480,19 +479,19 @@ namespace belsatra.ViewModels
             }
             else
             {
-                string[] youhua = null;
-                int c = 0;
+                string[] trimmedDriverNames = null;
+                int driverCount = 0;
                 // The setting holds one driver name per CRLF line. For example, "A\r\n  \r\n B "
-                // becomes ["A", "B"] with c = 2. Blank and space-only lines are dropped, and the
+                // becomes ["A", "B"] with driverCount = 2. Blank and space-only lines are dropped, and the
                 // rest are trimmed.
                 string[] driverNames = BelsaTraGlobal.ModleSettings.AppSettings.Settings["NotLanguageDriverNames"].Value.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                 if (driverNames != null)
                 {
-                    youhua = driverNames.Where(a => !string.IsNullOrEmpty(a.Trim())).Select(a => a.Trim()).ToArray();
-                    c = youhua.Length;
+                    trimmedDriverNames = driverNames.Where(a => !string.IsNullOrEmpty(a.Trim())).Select(a => a.Trim()).ToArray();
+                    driverCount = trimmedDriverNames.Length;
                 }
 
-                hiot = HiotCore.OpenHLM(Information.PrinterName, youhua, c);
+                hiot = HiotCore.OpenHLM(Information.PrinterName, trimmedDriverNames, driverCount);
             }
             return hiot;
         }
@@ -515,7 +514,7 @@ namespace belsatra.ViewModels
                 return;
             }
 
-            _hiot = new Thread(() =>
+            _statusThread = new Thread(() =>
             {
                 hiot = OpenHiot();
                 if (hiot == IntPtr.Zero)
@@ -527,11 +526,11 @@ namespace belsatra.ViewModels
                 int len = 512;
                 // The buffer holds 512 UTF-16 chars (1024 bytes). len is passed by ref, and the
                 // length it comes back with is what the conversion reads.
-                IntPtr p = Marshal.AllocHGlobal(len * sizeof(char));
-                int ret = HiotCore.GetPrinterStatus(hiot, p, ref len);
+                IntPtr buffer = Marshal.AllocHGlobal(len * sizeof(char));
+                int ret = HiotCore.GetPrinterStatus(hiot, buffer, ref len);
                 if (ret > 0)
                 {
-                    HLog.Info(BelsaTraGlobal.IntPtr2String(p, len) ?? "");
+                    HLog.Info(BelsaTraGlobal.IntPtr2String(buffer, len) ?? "");
                 }
                 else
                 {
@@ -540,11 +539,11 @@ namespace belsatra.ViewModels
 
                 // Freed and closed on every path after a successful open. A failed open returns
                 // earlier, before anything is allocated.
-                Marshal.FreeHGlobal(p);
+                Marshal.FreeHGlobal(buffer);
                 HiotCore.CloseHLM(ref hiot);
                 hiot = IntPtr.Zero;
             });
-            _hiot.Start();
+            _statusThread.Start();
         }
 
         public Visibility LoadingWaitVisibility
@@ -589,18 +588,18 @@ namespace belsatra.ViewModels
         public void PrintInforPage()
         {
             ShowLoading(true);
-            bool isaddok = false;
+            bool isInMainList = false;
             if (MainBridge.Add_IsExistInMainList != null)
             {
-                isaddok = MainBridge.Add_IsExistInMainList(Information.PrinterName);
+                isInMainList = MainBridge.Add_IsExistInMainList(Information.PrinterName);
             }
             IntPtr hiot = IntPtr.Zero;
-            if (!isaddok)
+            if (!isInMainList)
             {
                 hiot = OpenHiot();
             }
             // Only the own-handle path can fail here. The MainBridge path has no handle to open.
-            if (!isaddok && hiot == IntPtr.Zero)
+            if (!isInMainList && hiot == IntPtr.Zero)
             {
                 ShowLoading(false);
                 ShowMsgDialog("D_MsgTitle", "D_Msg2PrinterReportErr", "Button_Ok2");
@@ -610,20 +609,20 @@ namespace belsatra.ViewModels
 
 
             PrinterStatus status = PrinterStatus.OFFLINE;
-            IntPtr p = IntPtr.Zero;
+            IntPtr buffer = IntPtr.Zero;
             int len = 512;
 
-            p = Marshal.AllocHGlobal(len * sizeof(char));
+            buffer = Marshal.AllocHGlobal(len * sizeof(char));
             int ret = -1;
             try
             {
-                if (!isaddok)
+                if (!isInMainList)
                 {
                     //状态
-                    ret = HiotCore.GetPrinterStatus(hiot, p, ref len);
+                    ret = HiotCore.GetPrinterStatus(hiot, buffer, ref len);
                     if (ret > 0)
                     {
-                        string statusstr = BelsaTraGlobal.IntPtr2String(p, len);
+                        string statusstr = BelsaTraGlobal.IntPtr2String(buffer, len);
                         CsharpLog.HLog.Info(statusstr ?? "");
 
                         // Defaults to OFFLINE. JSON that fails to parse is logged and then
@@ -682,24 +681,24 @@ namespace belsatra.ViewModels
                     return;
                 }
 
-                ulong c = 0;
-                ulong m_v8 = 0;
-                if (!isaddok)
+                ulong minVersion = 0;
+                ulong fwVersion = 0;
+                if (!isInMainList)
                 {
                     // The status call left len at its reply's length, so it is set back to the
                     // buffer's size.
                     len = 512;
-                    ret = HiotCore.GetFirmwareVersion(hiot, p, ref len);
+                    ret = HiotCore.GetFirmwareVersion(hiot, buffer, ref len);
 
                     if (ret > 0)
                     {
                         // Only Version is read from the reply.
-                        var gg = new { Version = "0.0.0_0000" };
+                        var versionTemplate = new { Version = "0.0.0_0000" };
 
-                        string verstr = BelsaTraGlobal.IntPtr2String(p, len);
-                        var j = JsonConvert.DeserializeAnonymousType(verstr, gg);
+                        string verstr = BelsaTraGlobal.IntPtr2String(buffer, len);
+                        var j = JsonConvert.DeserializeAnonymousType(verstr, versionTemplate);
 
-                        m_v8 = BelsaTraGlobal.String2Ver(j.Version);
+                        fwVersion = BelsaTraGlobal.String2Ver(j.Version);
                     }
                     else
                     {
@@ -710,14 +709,14 @@ namespace belsatra.ViewModels
                 {
                     var verstr = MainBridge.Add_GetFwVersion?.Invoke(Information.PrinterName);
                     // A missing delegate passes null to String2Ver.
-                    m_v8 = BelsaTraGlobal.String2Ver(verstr);
+                    fwVersion = BelsaTraGlobal.String2Ver(verstr);
                 }
                 // A null PrinterReport throws here, and the outer catch shows the report error.
-                c = BelsaTraGlobal.String2Ver(Information.PrinterReport.SuportVer);
+                minVersion = BelsaTraGlobal.String2Ver(Information.PrinterReport.SuportVer);
 
-                // A zero minimum means no version limit. A failed firmware read leaves m_v8 at 0,
+                // A zero minimum means no version limit. A failed firmware read leaves fwVersion at 0,
                 // which is below any nonzero minimum, so the report is refused.
-                if (c != 0 && m_v8 < c)
+                if (minVersion != 0 && fwVersion < minVersion)
                 {
                     ShowLoading(false);
                     ShowMsgDialog("D_MsgTitle", "D_MsgPrinterNoSuportInforPage", "Button_Ok2");
@@ -725,7 +724,7 @@ namespace belsatra.ViewModels
 
                 }
 
-                if (!isaddok)
+                if (!isInMainList)
                 {
                     ret = HiotCore.PrintReport(hiot);
                 }
@@ -749,9 +748,9 @@ namespace belsatra.ViewModels
             {
                 // Early returns inside try also pass through here, so the buffer and handle are
                 // released on every exit. Hiding the loading indicator again costs nothing.
-                if (p != IntPtr.Zero)
+                if (buffer != IntPtr.Zero)
                 {
-                    Marshal.FreeHGlobal(p);
+                    Marshal.FreeHGlobal(buffer);
                 }
 
                 if (hiot != IntPtr.Zero)
@@ -769,8 +768,8 @@ namespace belsatra.ViewModels
         private static void RestartWIAservice4Win11()
         {
             CsharpLog.HLog.Info("RestartWIAservice4Win11");
-            var o = BelsaTraGlobal.GetWindowOs();
-            if (o != WindowOS.Win11)
+            var os = BelsaTraGlobal.GetWindowOs();
+            if (os != WindowOS.Win11)
             {
                 CsharpLog.HLog.Info("Not Win11");
                 return;
