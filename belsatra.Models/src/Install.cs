@@ -792,7 +792,7 @@ namespace belsatra.Models
                         // Only interface "00" of the same VID, PID and address segments counts as
                         // the printer's USB parent. Its children hold the USBnnn port that is
                         // joined to a print queue below.
-                        if (m.Success && vid.Equals(m.Groups[1].Value.ToLower()) && pid.Equals(m.Groups[2].Value.ToLower()) && "00".Equals(m.Groups[3].Value.ToString()) && address_interface.Equals(m.Groups[4].Value.ToLower()))
+                        if (m.Success && vid.Equals(m.Groups[1].Value.ToLower()) && pid.Equals(m.Groups[2].Value.ToLower()) && "00".Equals(m.Groups[3].Value) && address_interface.Equals(m.Groups[4].Value.ToLower()))
                         {
                             _devices.Add(new dev_infor() { PortName = _getPortName(_infor.Children, type), DevId = GetWsdLowerUuid( _infor.ContainerId) });
                         }
@@ -1130,7 +1130,7 @@ namespace belsatra.Models
                 {
                     Match m = reg.Match(_infor.InstanceId);
 
-                    if (m.Success && vid.Equals(m.Groups[1].Value.ToLower()) && pid.Equals(m.Groups[2].Value.ToLower()) && "00".Equals(m.Groups[3].Value.ToString()) && address_interface.Equals(m.Groups[4].Value.ToLower()))
+                    if (m.Success && vid.Equals(m.Groups[1].Value.ToLower()) && pid.Equals(m.Groups[2].Value.ToLower()) && "00".Equals(m.Groups[3].Value) && address_interface.Equals(m.Groups[4].Value.ToLower()))
                     {
 
                         _devices.Add(new dev_infor() { PortName = _getPortName(_infor.Children, DeviceInstallType.TYPE_USB), DevId = GetWsdLowerUuid( _infor.ContainerId) });
@@ -1287,7 +1287,7 @@ namespace belsatra.Models
                             // Unlike GetPrinterName, this match ignores VID, PID and address. Any
                             // interface-"00" USB device whose container id equals a printer's id
                             // on the same port qualifies.
-                            if (m.Success &&  "00".Equals(m.Groups[3].Value.ToString()))
+                            if (m.Success &&  "00".Equals(m.Groups[3].Value))
                             {
                                 _infor.ContainerId = GetWsdLowerUuid(_infor.ContainerId);
                                 _devices.Add(_infor);

@@ -260,7 +260,7 @@ namespace belsatra.ViewModels
                                         // matching SWD\ESCLUSB node for the same container is
                                         // removed too, and its result is ignored.
                                         string sDevice_id = information.InstanceId.Replace("#", "\\");
-                                        bResult = (device.RemoveDeviceByDeviceId(sDevice_id) != RDExit.Romved) ? true : false;
+                                        bResult = device.RemoveDeviceByDeviceId(sDevice_id) != RDExit.Romved;
 
                                         string sContainerId = @"SWD\ESCLUSB\" + information.ContainerId;
                                         device.RemoveDeviceByDeviceId(sContainerId);

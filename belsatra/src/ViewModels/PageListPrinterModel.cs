@@ -17,7 +17,6 @@ using belsatra.Views.CustomWindows;
 using BigDataLibrary;
 using CsharpLog;
 using System.Runtime.CompilerServices;
-using System.Threading.Tasks;
 using CommonStylesLib.MsgWindows;
 namespace belsatra.ViewModels
 {

@@ -45,7 +45,7 @@ namespace belsatra.ViewModels
             get
             {
                 // isEnable and isVisable are always opposites, both driven by RussianVersion.
-                return MainBridge.RussianVersion ? false : true;
+                return !MainBridge.RussianVersion;
             }
         }
 
@@ -53,7 +53,7 @@ namespace belsatra.ViewModels
         {
             get
             {
-                return MainBridge.RussianVersion ? true : false;
+                return MainBridge.RussianVersion;
             }
         }
         /// <summary>
