@@ -70,7 +70,8 @@ namespace belsatra.Models
         #region HIoT
         /// <summary>
         /// printerName and the list of accepted driver names go to OpenHLM together with their
-        /// count. Returns IntPtr.Zero when OpenHLM throws. A non-zero handle has to be released with HiotEnd.
+        /// count. Returns IntPtr.Zero when OpenHLM throws. A non-zero handle has to be released
+        /// with HiotEnd.
         /// </summary>
         public static IntPtr HiotInit(string printerName)
         {

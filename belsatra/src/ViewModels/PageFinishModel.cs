@@ -482,8 +482,8 @@ namespace belsatra.ViewModels
                 string[] trimmedDriverNames = null;
                 int driverCount = 0;
                 // The setting holds one driver name per CRLF line. For example, "A\r\n  \r\n B "
-                // becomes ["A", "B"] with driverCount = 2. Blank and space-only lines are dropped, and the
-                // rest are trimmed.
+                // becomes ["A", "B"] with driverCount = 2. Blank and space-only lines are dropped,
+                // and the rest are trimmed.
                 string[] driverNames = BelsaTraGlobal.ModleSettings.AppSettings.Settings["NotLanguageDriverNames"].Value.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                 if (driverNames != null)
                 {
@@ -714,8 +714,8 @@ namespace belsatra.ViewModels
                 // A null PrinterReport throws here, and the outer catch shows the report error.
                 minVersion = BelsaTraGlobal.String2Ver(Information.PrinterReport.SuportVer);
 
-                // A zero minimum means no version limit. A failed firmware read leaves fwVersion at 0,
-                // which is below any nonzero minimum, so the report is refused.
+                // A zero minimum means no version limit. A failed firmware read leaves fwVersion at
+                // 0, which is below any nonzero minimum, so the report is refused.
                 if (minVersion != 0 && fwVersion < minVersion)
                 {
                     ShowLoading(false);
